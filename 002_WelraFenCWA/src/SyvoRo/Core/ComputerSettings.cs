@@ -1,0 +1,15 @@
+using WelraFenFramework.Annotations;
+
+namespace SyvoRo.Core
+{
+// ReSharper disable once ClassNeverInstantiated.Global
+[DatabaseModel("plugin_belnetia_sa_cs_basic")]
+public class ComputerSettings
+{
+    public int ComputerID                                       { get; set; }
+    /// <summary>
+    /// LastThreatSync is text and null until the first sync is stored.
+    /// </summary>
+    public string LastThreatSync                                { get; set; }
+}
+}

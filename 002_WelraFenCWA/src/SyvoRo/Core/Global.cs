@@ -1,0 +1,80 @@
+using LabTech.Interfaces;
+using WelraFenCWA.Database;
+using SyvoRo.Properties;
+
+namespace SyvoRo.Core
+{
+    /// <summary>
+    /// Process-wide holder for the database access, database context and logger.
+    /// </summary>
+    public class Global
+    {
+        private IDatabaseAccess _host;
+        private static volatile Global _instance;
+        private bool _hasConnection;
+
+        // ReSharper disable once UnusedMember.Local
+        private Global()
+        {
+            // Assembly resolution is hooked up before anything else, so later loads of shared
+            // libraries can be found.
+            WelraFenFramework.ResolveAssemblies.SetupAssemblyResolveOnCurrentAppDomain();
+        }
+
+        /// <summary />
+        public IDatabaseAccess Host
+        {
+            get => _host;
+            set => _host = value;
+        }
+
+        #region "Database Context"
+
+        /// <summary />
+        public DatabaseContext AutomateDatabaseContext { get; set; }
+        #endregion
+
+        /// <summary />
+        public RaLogger Logger { get; set; }
+
+        /// <summary>
+        ///     Singleton 
+        /// </summary>
+        public static Global Instance
+        {
+            // The first call only creates the instance; the context and logger are built on a
+            // later call, once Host has been set.
+            get
+            {
+                lock (SyncRoot)
+                {
+                    if (_instance != null)
+                    {
+                        // Context and logger are built once, together; until Host is set both stay
+                        // null, so callers must check Logger before use.
+                        if (_instance.AutomateDatabaseContext == null && _instance.Host != null)
+                        {
+                            _instance.AutomateDatabaseContext = new DatabaseContext(_instance.Host, Resources.AesKey, Resources.AesIV,
+                                "<?xml version=\"1.0\" encoding=\"utf-8\"?><Database prefix=\"dummy\"></Database>", true);
+
+                            _instance.Logger = new RaLogger
+                            {
+                                MaxFileSizeBytes = 5242880
+                            };
+                        }
+                        return _instance;
+                    }
+
+                    if (_instance == null) _instance = new Global();
+                    return _instance;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Every access to Instance takes this lock, so creation and setup run on one thread at a
+        /// time.
+        /// </summary>
+        private static readonly object SyncRoot = new object();
+    }
+}
