@@ -14,6 +14,7 @@ using DorroZo.Api.Models;
 using DorroZo.Core;
 using DorroZo.Database.Models;
 using DorroZo.Properties;
+using WelraFenFramework;
 using JsonConverter = WelraFenFramework.Extensions.JsonConverter;
 using Settings = DorroZo.Database.Models.Settings;
 

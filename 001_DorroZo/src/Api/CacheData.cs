@@ -4,6 +4,7 @@ using System.Linq;
 using DorroZo.Api.Models;
 using DorroZo.Core;
 using DorroZo.Database.Models;
+using ComputerSettings = SyvoRo.Core.ComputerSettings;
 
 
 namespace DorroZo.Api

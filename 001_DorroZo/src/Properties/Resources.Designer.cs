@@ -352,5 +352,17 @@ namespace DorroZo.Properties {
                 return ResourceManager.GetString("BelnetiaSupportUrl", resourceCulture);
             }
         }
+        
+        internal static string GetBelnetiaActiveThreatsGatherProcessConfigurationNumber {
+            get {
+                return ResourceManager.GetString("GetBelnetiaActiveThreatsGatherProcessConfigurationNumber", resourceCulture);
+            }
+        }
+        
+        internal static string GetBelnetiaMachineIdGatherProcessConfigurationNumber {
+            get {
+                return ResourceManager.GetString("GetBelnetiaMachineIdGatherProcessConfigurationNumber", resourceCulture);
+            }
+        }
     }
 }

@@ -6,7 +6,6 @@ using DorroZo.Api.Models;
 using DorroZo.Core;
 using DorroZo.Dashboard.Clients;
 using DorroZo.Dashboard.Computers;
-using DorroZo.Messages.APImessages;
 
 namespace DorroZo.Service
 {

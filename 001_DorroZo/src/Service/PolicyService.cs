@@ -10,8 +10,6 @@ using DorroZo.Api.Models;
 using DorroZo.Core;
 using DorroZo.Dashboard.Clients;
 using DorroZo.Dashboard.Computers;
-using DorroZo.Messages;
-using DorroZo.Messages.APImessages;
 using Global = DorroZo.Core.Global;
 
 namespace DorroZo.Service

@@ -4,8 +4,6 @@ using System.Windows;
 using DorroZo.Core;
 using DorroZo.Dashboard.Clients;
 using DorroZo.Dashboard.Computers;
-using DorroZo.Messages;
-using DorroZo.Messages.APImessages;
 using DorroZo.Services.Views;
 using Global = DorroZo.Core.Global;
 using System.Windows.Threading;

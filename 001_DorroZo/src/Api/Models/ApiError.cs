@@ -61,7 +61,7 @@ namespace DorroZo.Api.Models
             try
             {
                 // Reload the row before appending so entries written since the last load are kept.
-                Global.Instance.ApplicationSettings = Global.Instance.AutomateDatabaseContext.Table(typeof(Settings)).SelectOne(1);
+                Global.Instance.ApplicationSettings = Global.Instance.AutomateDatabaseContext.Table(typeof(Settings)).SelectOne(1, "id");
 
                 // Starts empty when no log has been stored yet.
                 var apiErrorContext = new ApiErrorContext();
@@ -107,7 +107,7 @@ namespace DorroZo.Api.Models
         /// </summary>
         public int InvalidAuthAttempts()
         {
-            Global.Instance.ApplicationSettings = Global.Instance.AutomateDatabaseContext.Table(typeof(Settings)).SelectOne(1);
+            Global.Instance.ApplicationSettings = Global.Instance.AutomateDatabaseContext.Table(typeof(Settings)).SelectOne(1, "id");
 
             if (!string.IsNullOrEmpty(Global.Instance.ApplicationSettings.ApiErrorContext))
             {
@@ -137,7 +137,7 @@ namespace DorroZo.Api.Models
 
                 // Reload, because ClearApiError just wrote the row, and this flag must be set
                 // after it cleared the flag.
-                Global.Instance.ApplicationSettings = Global.Instance.AutomateDatabaseContext.Table(typeof(Settings)).SelectOne(1);
+                Global.Instance.ApplicationSettings = Global.Instance.AutomateDatabaseContext.Table(typeof(Settings)).SelectOne(1, "id");
 
                 Global.Instance.ApplicationSettings.LastApiErrorInvalidCredsDetected = true;
 
@@ -154,9 +154,9 @@ namespace DorroZo.Api.Models
         /// signal. Example: with 60, a 401 logged 61 minutes ago is removed, one logged 59 minutes
         /// ago stays.
         /// </summary>
-        public void ReconcileErrors(int afterMinutes)
+        public void ReconcileErrors(int afterMinutes = 60)
         {
-            Global.Instance.ApplicationSettings = Global.Instance.AutomateDatabaseContext.Table(typeof(Settings)).SelectOne(1);
+            Global.Instance.ApplicationSettings = Global.Instance.AutomateDatabaseContext.Table(typeof(Settings)).SelectOne(1, "id");
 
             if (string.IsNullOrEmpty(Global.Instance.ApplicationSettings.ApiErrorContext))
             {
@@ -179,7 +179,7 @@ namespace DorroZo.Api.Models
         {
             try
             {
-                Global.Instance.ApplicationSettings = Global.Instance.AutomateDatabaseContext.Table(typeof(Settings)).SelectOne(1);
+                Global.Instance.ApplicationSettings = Global.Instance.AutomateDatabaseContext.Table(typeof(Settings)).SelectOne(1, "id");
 
                 Global.Instance.ApplicationSettings.ApiErrorContext = "";
 
@@ -199,7 +199,7 @@ namespace DorroZo.Api.Models
         /// </summary>
         public void RemoveCreds()
         {
-            Global.Instance.ApiSettings = Global.Instance.AutomateDatabaseContext.Table(typeof(PartnerSettings)).SelectOne(1);
+            Global.Instance.ApiSettings = Global.Instance.AutomateDatabaseContext.Table(typeof(PartnerSettings)).SelectOne(1, "id");
 
             if (Global.Instance.ApiSettings != null)
             {

@@ -1,3 +1,5 @@
+using WelraFenFramework.MainPluginTimer;
+
 namespace DorroZo.Core.MainPluginTimer
 {
     /// <summary>

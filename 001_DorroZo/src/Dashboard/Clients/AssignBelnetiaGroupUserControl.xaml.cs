@@ -10,6 +10,7 @@ using DorroZo.Core;
 using DorroZo.Core.Loader;
 using DorroZo.Database.Models;
 using DorroZo.Services;
+using MessageBoxImage = DorroZo.Services.MessageBoxImage;
 
 namespace DorroZo.Dashboard.Clients
 {

@@ -3,6 +3,7 @@ using System.Collections;
 using LabTech.Interfaces;
 using DorroZo.Core;
 using DorroZo.Properties;
+using WelraFenFramework;
 
 namespace DorroZo.LabTech.ControlCenter
 {
@@ -13,6 +14,8 @@ namespace DorroZo.LabTech.ControlCenter
             // Assembly resolution is hooked here so later plug-in types can load their
             // dependencies.
             ResolveAssemblies.SetupAssemblyResolveOnCurrentAppDomain();
+            Global.Instance.Host = host as IDatabaseAccess;
+            Global.Instance.CC5 = host as IControlCenter5;
             Global.Instance.Logger.Info("Permissions initalized");
         }
 

@@ -96,8 +96,8 @@ namespace DorroZo.LabTech.Server
                     {
                         foreach (var agent in v3CmemputerSettingsList)
                         {
-                            var computerSettings = JsonConvert.DeserializeObject<Database.Models.ComputerSettings>(JsonConvert.SerializeObject(agent));
-                            Global.Instance.AutomateDatabaseContext.Table(typeof(Database.Models.ComputerSettings)).Insert(computerSettings, true);
+                            var computerSettings = JsonConvert.DeserializeObject<SyvoRo.Core.ComputerSettings>(JsonConvert.SerializeObject(agent));
+                            Global.Instance.AutomateDatabaseContext.Table(typeof(SyvoRo.Core.ComputerSettings)).Insert(computerSettings, true);
                         }
                         Global.Instance.Logger.Info("Migrated computer settings");
                     }

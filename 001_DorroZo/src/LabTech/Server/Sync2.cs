@@ -15,6 +15,9 @@ namespace DorroZo.LabTech.Server
     using WelraFenCWA.Database;
     using WelraFenFramework.Security;
     using WelraFenFramework.MainPluginTimer;
+    using Settings = Database.Models.Settings;
+    using ComputerSettings = SyvoRo.Core.ComputerSettings;
+    using ComputerDataThreat = SyvoRo.Core.ComputerDataThreat;
     /// <summary>
     /// Configures and maintains the databse, fires off plugin timers calling the <see cref="Api.CacheData"/> class periodically
     /// </summary>

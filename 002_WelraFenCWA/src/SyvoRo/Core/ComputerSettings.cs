@@ -11,5 +11,9 @@ public class ComputerSettings
     /// LastThreatSync is text and null until the first sync is stored.
     /// </summary>
     public string LastThreatSync                                { get; set; }
+    public bool AutoDeploy                                      { get; set; }
+    public bool AutoDeployApiDisabled                           { get; set; }
+    public bool Deactivated                                     { get; set; }
+    public bool AutomateScans                                   { get; set; }
 }
 }

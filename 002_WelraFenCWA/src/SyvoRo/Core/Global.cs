@@ -1,13 +1,14 @@
 using LabTech.Interfaces;
 using WelraFenCWA.Database;
-using SyvoRo.Properties;
+using DorroZo.Properties;
+using SyvoRo.Core;
 
-namespace SyvoRo.Core
+namespace DorroZo.Core
 {
     /// <summary>
     /// Process-wide holder for the database access, database context and logger.
     /// </summary>
-    public class Global
+    public partial class Global
     {
         private IDatabaseAccess _host;
         private static volatile Global _instance;
@@ -55,7 +56,7 @@ namespace SyvoRo.Core
                         if (_instance.AutomateDatabaseContext == null && _instance.Host != null)
                         {
                             _instance.AutomateDatabaseContext = new DatabaseContext(_instance.Host, Resources.AesKey, Resources.AesIV,
-                                "<?xml version=\"1.0\" encoding=\"utf-8\"?><Database prefix=\"dummy\"></Database>", true);
+                                Resources.DatabaseSchema, true);
 
                             _instance.Logger = new RaLogger
                             {

@@ -167,7 +167,7 @@ namespace WelraFenCWA.Database
 
         private bool InAssembly(Type type) => Assembly.GetExecutingAssembly().DefinedTypes.Contains(type.GetTypeInfo());
 
-        public void Insert<T>(T obj, bool onDuplicateUpdate)
+        public void Insert<T>(T obj, bool onDuplicateUpdate = true)
         {
             var sb = new StringBuilder("INSERT INTO " + Table);
 
@@ -402,7 +402,7 @@ namespace WelraFenCWA.Database
             return pq;
         }
 
-        public object SelectOne(int id = 1, string idColumnName = "id", bool returnDict = false)
+        public dynamic SelectOne(int id = 1, string idColumnName = "id", bool returnDict = false)
         {
             string sqlQuery = string.Format("SELECT * FROM {0} WHERE {1} = '{2}';", Table, idColumnName, id);
             var parms = new ParameterizedQuery()
@@ -437,7 +437,7 @@ namespace WelraFenCWA.Database
             return null;
         }
 
-        public object SelectOne(string id, string idColumnName = "id")
+        public dynamic SelectOne(string id, string idColumnName = "id")
         {
             string sqlQuery = "SELECT * FROM " + Table + " WHERE " + idColumnName + " = @id;";
             var parms = new ParameterizedQuery()
@@ -534,7 +534,7 @@ namespace WelraFenCWA.Database
         }
 
 
-        public IList<object> SelectAll(string whereClause = null)
+        public IList<dynamic> SelectAll(string whereClause = null)
         {
             StringBuilder statement = new StringBuilder();
             var columns = GetColumns();

@@ -79,3 +79,52 @@ namespace WelraFenFramework.Annotations
         WithMembers = Itself | Members
     }
 }
+
+namespace WelraFenFramework.Annotations
+{
+    using System;
+
+    /// <summary>
+    /// Names the table or view a model class maps to; read by DatabaseContext and DatabaseEditor.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class DatabaseModel : Attribute
+    {
+        public DatabaseModel(string table)
+        {
+            Table = table;
+        }
+
+        public string Table { get; }
+    }
+
+    /// <summary>
+    /// The fields that identify a row when no key value is known (DatabaseEditor.SelectOne&lt;T&gt;).
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class UniqueIndex : Attribute
+    {
+        public UniqueIndex(params string[] fields)
+        {
+            Fields = fields;
+        }
+
+        public string[] Fields { get; }
+    }
+
+    /// <summary>
+    /// A property whose null value is written as NULL instead of being left out of an insert.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Parameter)]
+    public sealed class CanBeNullAttribute : Attribute
+    {
+    }
+
+    /// <summary>
+    /// Marks the method that raises PropertyChanged.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class NotifyPropertyChangedInvocatorAttribute : Attribute
+    {
+    }
+}

@@ -1,6 +1,6 @@
 using LabTech.Interfaces;
 using System;
-using SyvoRo.Properties;
+using DorroZo.Properties;
 
 // ReSharper disable once CheckNamespace
 namespace SyvoRo.LabTech.ControlCenter

@@ -1,3 +1,4 @@
+using Properties = DorroZo.Properties;
 using System;
 using System.Collections.Specialized;
 using LabTech.Interfaces;

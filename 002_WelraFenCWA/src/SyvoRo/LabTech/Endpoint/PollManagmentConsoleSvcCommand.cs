@@ -1,7 +1,9 @@
+using Properties = DorroZo.Properties;
 using LabTech.Interfaces;
 using Microsoft.Win32;
 using System;
 using SyvoRo.Core;
+using Global = DorroZo.Core.Global;
 
 namespace SyvoRo.LabTech.Endpoint
 {

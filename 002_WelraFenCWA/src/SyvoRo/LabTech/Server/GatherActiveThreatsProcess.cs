@@ -1,9 +1,11 @@
+using Properties = DorroZo.Properties;
 using System;
 using System.Collections.Specialized;
 using System.IO;
 using System.Text.RegularExpressions;
 using LabTech.Interfaces;
 using SyvoRo.Core;
+using Global = DorroZo.Core.Global;
 
 namespace SyvoRo.LabTech.Server
 {

@@ -1,8 +1,10 @@
+using Properties = DorroZo.Properties;
 using System;
 using System.Collections.Specialized;
 using System.Linq;
 using LabTech.Interfaces;
 using SyvoRo.Core;
+using Global = DorroZo.Core.Global;
 
 namespace SyvoRo.LabTech.Server
 {

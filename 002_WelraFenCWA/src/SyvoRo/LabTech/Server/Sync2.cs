@@ -1,6 +1,8 @@
+using Properties = DorroZo.Properties;
 using System;
 using LabTech.Interfaces;
 using SyvoRo.Core;
+using Global = DorroZo.Core.Global;
 
 namespace SyvoRo.LabTech.Server
 {
