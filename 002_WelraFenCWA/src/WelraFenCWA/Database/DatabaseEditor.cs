@@ -165,7 +165,7 @@ namespace WelraFenCWA.Database
             return retVal;
         }
 
-        private bool InAssembly(Type type) => Assembly.GetExecutingAssembly().DefinedTypes.Contains(type.GetTypeInfo());
+        private bool InAssembly(Type type) => type.Assembly == Assembly.GetExecutingAssembly();
 
         public void Insert<T>(T obj, bool onDuplicateUpdate = true)
         {
