@@ -1,20 +1,37 @@
+using System;
 using System.Data;
 using System.IO;
+using System.Resources;
+using System.Threading;
 using AutomateHost;
+using BelnetiaApi;
 using DorroZo.Core;
+using DorroZo.Database.Models;
 using LabTech.Interfaces;
 using MySqlConnector;
+using Newtonsoft.Json.Linq;
+using WelraFenCWA.Database;
+using WelraFenFramework.Extensions;
 using Xunit;
 
 namespace DorroZo.Tests
 {
     /// <summary>
-    /// Test helper: an empty host database `labtech` (host tables only) and the plug-in's Global
-    /// pointed at it, as the host's server start does.
+    /// Test helper: an empty host database `labtech` with the plug-in's Global pointed at it, as the
+    /// host's server start does; host data, stored credentials and the console stand-in.
     /// </summary>
-    public static class LabDatabase
+    public static class Lab
     {
-        public static ServerHost Reset()
+        public static string File(string name) => Path.Combine(Path.GetDirectoryName(new Uri(typeof(Lab).Assembly.CodeBase).LocalPath), name);
+
+        public static string Resource(string name) =>
+            new ResourceManager("DorroZo.Properties.Resources", typeof(Global).Assembly).GetString(name);
+
+        /// <summary>
+        /// Recreates the host tables; with <paramref name="schema"/> also the plug-in's tables, with
+        /// a one-second timer tick and every timer action waiting for its execute-now flag.
+        /// </summary>
+        public static ServerHost Reset(bool schema = false)
         {
             var database = new HostDatabase();
             var builder = new MySqlConnectionStringBuilder(database.ConnectionString) { Database = "" };
@@ -22,30 +39,78 @@ namespace DorroZo.Tests
             {
                 connection.Open();
                 new MySqlCommand("DROP DATABASE IF EXISTS labtech; CREATE DATABASE labtech CHARACTER SET utf8mb4; USE labtech;" +
-                                 File.ReadAllText(Path.Combine(Path.GetDirectoryName(typeof(LabDatabase).Assembly.Location), "labtech.sql")),
-                    connection).ExecuteNonQuery();
+                                 System.IO.File.ReadAllText(File("labtech.sql")), connection).ExecuteNonQuery();
             }
             var host = new ServerHost(database);
             Global.Instance.Host = host;
             Global.Instance.AutomateDatabaseContext = null;
             Assert.NotNull(Global.Instance.AutomateDatabaseContext);
+            if (schema)
+            {
+                new DatabaseCreator(Resource("DatabaseSchema"), host).CreateDatabase();
+                var actions = "";
+                foreach (var action in new[] { "PolicyReset", "CacheData", "CacheClients", "CacheDNSSummary", "CacheSites" })
+                    actions += $", {action}TimerInterval = '800:00:00', Last{action}Execution = NOW()";
+                host.Execute("UPDATE plugin_belnetia_sa_pls_basic SET MainPluginTimerInterval = '00:00:01'" + actions);
+            }
             return host;
         }
 
-        public static DataTable Rows(this IDatabaseAccess host, string sql)
+        /// <summary>
+        /// Host rows: client 1 (site Alpha) with a workstation, a server, a computer whose machine
+        /// id belongs to site Beta, and a Mac; client 2 (site Beta) with one computer; client 3
+        /// without a site. Machine ids are known as the agents reported them.
+        /// </summary>
+        public static void SeedHost(this IDatabaseAccess host)
         {
-            return host.ParameterizedQuery(new ParameterizedQuery { Query = sql }).Tables[0];
+            host.Execute(@"INSERT INTO clients (ClientID, Name) VALUES (1, 'Alpha'), (2, 'Beta'), (3, 'NoSite');
+INSERT INTO computers (ComputerID, ClientID, Name, OS) VALUES (1, 1, 'alpha-pc1', 'Microsoft Windows 11 Pro x64'),
+  (2, 1, 'alpha-srv1', 'Microsoft Windows Server 2022 x64'), (3, 1, 'alpha-pc2', 'Microsoft Windows 10 Pro'),
+  (4, 2, 'beta-pc2', 'Microsoft Windows 11 Pro x64'), (5, 1, 'alpha-mac', 'Mac OS X 14');
+INSERT INTO software (ComputerID, Name) VALUES (1, 'Belnetia SecureAnywhere'), (2, 'Belnetia SecureAnywhere'),
+  (3, 'Belnetia SecureAnywhere'), (4, 'Belnetia SecureAnywhere'), (5, 'Belnetia SecureAnywhere');
+INSERT INTO services (ComputerID, Name, State) VALUES (1, 'WRSVC', 'Running'), (2, 'WRSVC', 'Running'), (3, 'WRSVC', 'Running'), (4, 'WRSVC', 'Running');
+INSERT INTO plugin_belnetia_sa_cls_basic (ClientID, SiteId, SiteKeycode) VALUES (1, 'site-alpha', 'ALPHA-KEY-0001'), (2, 'site-beta', 'BETA-KEY-0002');
+INSERT INTO plugin_belnetia_sa_cd_skystatus (ComputerID, MachineId) VALUES (1, 'M-A1'), (2, 'M-A2'), (3, 'M-B1'), (4, 'M-B2');");
         }
 
-        public static string Scalar(this IDatabaseAccess host, string sql)
+        /// <summary>Stores the partner credentials through the plug-in's own model (secrets encrypted).</summary>
+        public static void SaveCredentials(string password = "Passw0rd!")
         {
-            return host.ParameterizedScalarQuery(new ParameterizedQuery { Query = sql });
+            Global.Instance.AutomateDatabaseContext.Table(typeof(PartnerSettings)).Insert(new PartnerSettings
+            {
+                Id = 1, ClientId = "dorrozo-plugin", ClientSecret = "client-secret-1".ToSecureString(), UserEmail = "admin@msp.example",
+                Password = password.ToSecureString(), ParentGsmKeyCode = "PARENT-0001"
+            }, true);
         }
 
-        public static void Execute(this IDatabaseAccess host, string sql)
+        /// <summary>Starts the console stand-in on the address the plug-in's resources name.</summary>
+        public static BelnetiaConsole Console(Action<JObject> edit = null)
         {
-            host.ParameterizedNonQuery(new ParameterizedQuery { Query = sql });
+            var seed = JObject.Parse(System.IO.File.ReadAllText(File("seed.json")));
+            edit?.Invoke(seed);
+            var console = new BelnetiaConsole(seed, Resource("BelnetiaBaseUrl"));
+            console.Start();
+            return console;
         }
+
+        /// <summary>Sets an action's execute-now flag and waits until the plug-in's timer has run it.</summary>
+        public static void RunTimerAction(this IDatabaseAccess host, string action)
+        {
+            host.Execute($"UPDATE plugin_belnetia_sa_pls_basic SET Last{action}Execution = NULL, Execute{action}Now = 1");
+            var until = DateTime.Now.AddSeconds(90);
+            while (host.Scalar($"SELECT Last{action}Execution FROM plugin_belnetia_sa_pls_basic") == "")
+            {
+                Assert.True(DateTime.Now < until, action + " did not run");
+                Thread.Sleep(200);
+            }
+        }
+
+        public static DataTable Rows(this IDatabaseAccess host, string sql) => host.ParameterizedQuery(new ParameterizedQuery { Query = sql }).Tables[0];
+
+        public static string Scalar(this IDatabaseAccess host, string sql) => host.ParameterizedScalarQuery(new ParameterizedQuery { Query = sql });
+
+        public static void Execute(this IDatabaseAccess host, string sql) => host.ParameterizedNonQuery(new ParameterizedQuery { Query = sql });
     }
 
     [CollectionDefinition("database", DisableParallelization = true)]
