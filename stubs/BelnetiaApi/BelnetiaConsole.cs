@@ -285,7 +285,7 @@ namespace BelnetiaApi
             var sites = new JArray();
             foreach (var site in Sites())
             {
-                var days = Array(site, "DnsTraffic").Where(d => TrafficDay(d) >= start.Date && TrafficDay(d) < end).ToList();
+                var days = Array(site, "DnsTraffic").Where(d => TrafficDay(d) >= start.Date && TrafficDay(d) < end.Date).ToList();
                 if (days.Count == 0) continue;
                 sites.Add(new JObject
                 {

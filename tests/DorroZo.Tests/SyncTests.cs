@@ -45,5 +45,77 @@ namespace DorroZo.Tests
                 Assert.Equal("0", settings["LastSyncError"].ToString());
             }
         }
-    }
+    
+        [Fact]
+        public void CacheClientsSyncsOnlyFlaggedSitesAndNotWhileInProgress()
+        {
+            var host = Lab.Reset(schema: true);
+            host.SeedHost();
+            Lab.SaveCredentials();
+            using (Lab.Console())
+            {
+                var sync = new Sync2();
+                sync.Initialize(host);
+                host.Execute("UPDATE plugin_belnetia_sa_cls_basic SET LastSync = NULL, SyncNow = (ClientID = 2)");
+                host.Execute("UPDATE plugin_belnetia_sa_pls_basic SET CacheClientsInProgress = 1");
+                host.RunTimerAction("CacheClients");
+                Assert.Equal("", host.Scalar("SELECT LastSync FROM plugin_belnetia_sa_cls_basic WHERE ClientID = 2"));
+                Assert.Equal("0", host.Scalar("SELECT CacheClientsInProgress FROM plugin_belnetia_sa_pls_basic"));
+
+                host.RunTimerAction("CacheClients");
+                sync.Decommision();
+                Assert.NotEqual("", host.Scalar("SELECT LastSync FROM plugin_belnetia_sa_cls_basic WHERE ClientID = 2"));
+                Assert.Equal("0", host.Scalar("SELECT SyncNow FROM plugin_belnetia_sa_cls_basic WHERE ClientID = 2"));
+                Assert.Equal("", host.Scalar("SELECT LastSync FROM plugin_belnetia_sa_cls_basic WHERE ClientID = 1"));
+                Assert.Equal("beta-pc2", host.Scalar("SELECT HostName FROM plugin_belnetia_sa_cd_skystatus WHERE ComputerID = 4"));
+                Assert.Equal("0", host.Scalar("SELECT CacheClientsInProgress FROM plugin_belnetia_sa_pls_basic"));
+            }
+        }
+
+        [Fact]
+        public void CacheDnsSummaryStoresDailyWindowsOfKnownSitesAndDropsOldOnes()
+        {
+            var host = Lab.Reset(schema: true);
+            host.SeedHost();
+            Lab.SaveCredentials();
+            using (Lab.Console())
+            {
+                var sync = new Sync2();
+                sync.Initialize(host);
+                host.Execute("INSERT INTO plugin_belnetia_sa_cld_dnssummary (SiteId, Recency, RecordedDate) VALUES ('site-alpha', 7, DATE_SUB(CURDATE(), INTERVAL 10 DAY))");
+                host.RunTimerAction("CacheDNSSummary");
+                sync.Decommision();
+
+                var rows = host.Rows("SELECT SiteId, Recency, DNSRequests, RecordedDate FROM plugin_belnetia_sa_cld_dnssummary ORDER BY Recency");
+                Assert.Equal(2, rows.Rows.Count);
+                Assert.Equal("1 1200 " + System.DateTime.UtcNow.AddDays(-1).ToString("yyyy-MM-dd"), $"{rows.Rows[0][1]} {rows.Rows[0][2]} {rows.Rows[0][3]}");
+                Assert.Equal("2 900", $"{rows.Rows[1][1]} {rows.Rows[1][2]}");
+            }
+        }
+
+        [Fact]
+        public void PolicyResetRestoresExpiredTemporaryPoliciesOnly()
+        {
+            var host = Lab.Reset(schema: true);
+            host.SeedHost();
+            Lab.SaveCredentials();
+            using (var console = Lab.Console(seed => seed["Sites"][0]["Endpoints"][1]["PolicyId"] = "pol-alpha-strict"))
+            {
+                var sync = new Sync2();
+                sync.Initialize(host);
+                host.Execute(@"INSERT INTO plugin_belnetia_sa_cs_policy (ComputerID, SiteId, EndpointId, Is64Bit, IsPolicyAssignmentTemporary,
+  TemporaryPolicyExpireTimeUtc, CurrentlyAssignedPolicyId, CurrentlyAssignedPolicyName, PreviouslyAssignedPolicyId, PreviouslyAssignedPolicyName) VALUES
+  (1, 'site-alpha', 'ep-a1', 1, 1, DATE_FORMAT(UTC_TIMESTAMP() - INTERVAL 1 HOUR, '%Y-%m-%d %H:%i:%s'), 'pol-alpha-strict', 'Alpha Strict', 'pol-global-ws', 'Global Workstation'),
+  (2, 'site-alpha', 'ep-a2', 0, 1, DATE_FORMAT(UTC_TIMESTAMP() + INTERVAL 1 HOUR, '%Y-%m-%d %H:%i:%s'), 'pol-alpha-strict', 'Alpha Strict', 'pol-global-server', 'Global Server');
+INSERT INTO plugin_belnetia_sa_cd_consolegsm (ComputerID, EndpointId, PolicyId, PolicyName) VALUES (1, 'ep-a1', 'pol-alpha-strict', 'Alpha Strict')");
+                host.RunTimerAction("PolicyReset");
+                sync.Decommision();
+
+                Assert.Equal("pol-global-ws", console.State["Sites"][0]["Endpoints"][1].Value<string>("PolicyId"));
+                Assert.Equal("0 Global Workstation", string.Join(" ", host.Rows("SELECT IsPolicyAssignmentTemporary, CurrentlyAssignedPolicyName FROM plugin_belnetia_sa_cs_policy WHERE ComputerID = 1").Rows[0].ItemArray));
+                Assert.Equal("1 Alpha Strict", string.Join(" ", host.Rows("SELECT IsPolicyAssignmentTemporary, CurrentlyAssignedPolicyName FROM plugin_belnetia_sa_cs_policy WHERE ComputerID = 2").Rows[0].ItemArray));
+                Assert.Equal("1 7001 true", string.Join(" ", host.Rows("SELECT ComputerID, Command, Parameters FROM commands").Rows.Cast<System.Data.DataRow>().Select(r => string.Join(" ", r.ItemArray))));
+            }
+        }
+}
 }
