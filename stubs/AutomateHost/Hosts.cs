@@ -51,7 +51,8 @@ namespace AutomateHost
         {
             foreach (var process in _processes.Where(p => p.ConfigurationNumber == configurationNumber))
             {
-                Results.Add(process.Name + ": " + process.ProcessGatheredData(_computerId, data));
+                object state = null;
+                Results.Add(process.Name + ": " + process.ProcessGatheredData(_computerId, data, ref state));
             }
         }
     }

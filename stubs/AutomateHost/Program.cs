@@ -88,7 +88,7 @@ namespace AutomateHost
         {
             var command = Create<ISvcCommand>(plugin).FirstOrDefault(c => c.CommandNumber == commandNumber)
                           ?? throw new ArgumentException("No ISvcCommand " + commandNumber);
-            command.Initialize(null);
+            command.Initialize(new AgentHost(0, new List<IGatherProcess>()));
             var errorLevel = 0;
             var result = command.ExecuteCommand(parameters, ref errorLevel);
             Console.WriteLine(command.Name + " returned \"" + result + "\" with error level " + errorLevel);

@@ -7,6 +7,7 @@ namespace SyvoRo.Core
 public class ComputerDataGsm
 {
     public int ComputerID                                       { get; set; }
+    [CanBeNull]
     public string EndpointId                                    { get; set; }
     public string HostName                                      { get; set; }
     public string GroupName                                     { get; set; }
@@ -24,6 +25,7 @@ public class ComputerDataGsm
     /// </summary>
     public bool Expired                                         { get; set; }
     public string LastChangesUserId                             { get; set; }
+    [CanBeNull]
     public string MachineId                                     { get; set; }
     public string PolicyId                                      { get; set; }
     public bool VM                                              { get; set; }

@@ -137,6 +137,7 @@ public class ComputerDataSkyStatus
     public string LDAPDN                                        { get; set; }
     public string MasterKC                                      { get; set; }
     public string KC                                            { get; set; } 
+    [CanBeNull]
     public string MachineId                                     { get; set; }
     public string LastChanged                                   { get; set; }
     public string HostName                                      { get; set; }

@@ -20,6 +20,11 @@ namespace DorroZo.Core
             // Assembly resolution is hooked up before anything else, so later loads of shared
             // libraries can be found.
             WelraFenFramework.ResolveAssemblies.SetupAssemblyResolveOnCurrentAppDomain();
+            // The logger needs no host, so classes that run on an agent (no database) can log too.
+            Logger = new RaLogger
+            {
+                MaxFileSizeBytes = 5242880
+            };
         }
 
         /// <summary />
@@ -43,25 +48,19 @@ namespace DorroZo.Core
         /// </summary>
         public static Global Instance
         {
-            // The first call only creates the instance; the context and logger are built on a
-            // later call, once Host has been set.
+            // The first call only creates the instance (with its logger); the context is built on
+            // a later call, once Host has been set.
             get
             {
                 lock (SyncRoot)
                 {
                     if (_instance != null)
                     {
-                        // Context and logger are built once, together; until Host is set both stay
-                        // null, so callers must check Logger before use.
+                        // The context is built once; until Host is set it stays null.
                         if (_instance.AutomateDatabaseContext == null && _instance.Host != null)
                         {
                             _instance.AutomateDatabaseContext = new DatabaseContext(_instance.Host, Resources.AesKey, Resources.AesIV,
                                 Resources.DatabaseSchema, true);
-
-                            _instance.Logger = new RaLogger
-                            {
-                                MaxFileSizeBytes = 5242880
-                            };
                         }
                         return _instance;
                     }
