@@ -4,6 +4,8 @@
 //   agent-gather <computerId> <configurationNumber|name>  IGather on this machine, data to the IGatherProcess
 //   agent-command <commandNumber> [parameters]            ISvcCommand.ExecuteCommand
 //   control-center [--user N] [--superadmin] [--classes "1,2"]  IPlugin members and IPermissions
+//   sign-in <email> <password> <clientId> <clientSecret> <parentKeyCode>  stores the console
+//       credentials as the plug-in's settings screen would (BelnetiaService.Authenticate)
 // The database comes from --db or LABTECH_DB (default: MariaDB on 127.0.0.1).
 using System;
 using System.Collections.Generic;
@@ -12,6 +14,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using LabTech.Interfaces;
+using WelraFenFramework.Extensions;
 
 namespace AutomateHost
 {
@@ -37,8 +40,10 @@ namespace AutomateHost
                     RunControlCenter(plugin, new ServerHost(database, int.Parse(Option(options, "--user") ?? "0")),
                         options.Contains("--superadmin"), Option(options, "--classes") ?? "");
                     return 0;
+                case "sign-in" when options.Count >= 6:
+                    return SignIn(new ServerHost(database), options[1], options[2], options[3], options[4], options[5]) ? 0 : 1;
                 default:
-                    Console.Error.WriteLine("usage: AutomateHost server [--seconds N] | agent-gather <computerId> <configurationNumber|name> | " +
+                    Console.Error.WriteLine("usage: AutomateHost sign-in <email> <password> <clientId> <clientSecret> <parentKeyCode> | server [--seconds N] | agent-gather <computerId> <configurationNumber|name> | " +
                                             "agent-command <commandNumber> [parameters] | control-center [--user N] [--superadmin] [--classes LIST]  [--db CONNECTIONSTRING]");
                     return 2;
             }
@@ -110,6 +115,24 @@ namespace AutomateHost
                 Console.WriteLine($"{permissions.Name}: user {host.UserID}, super admin {superAdmin}, classes '{userClasses}': {set.Count} entries");
                 foreach (var key in set.Keys.Cast<string>().OrderBy(k => k)) Console.WriteLine("  " + key + " = " + set[key]);
             }
+        }
+
+        /// <summary>
+        /// The plug-in's credentials screen is not part of this code; this does what it would:
+        /// sign in through the plug-in's BelnetiaService, which stores the credentials (encrypted).
+        /// </summary>
+        public static bool SignIn(ServerHost host, string email, string password, string clientId, string clientSecret, string parentKeyCode)
+        {
+            DorroZo.Core.Global.Instance.Host = host;
+            var settings = new DorroZo.Database.Models.PartnerSettings
+            {
+                Id = 1, UserEmail = email, Password = password.ToSecureString(), ClientId = clientId,
+                ClientSecret = clientSecret.ToSecureString(), ParentGsmKeyCode = parentKeyCode
+            };
+            DorroZo.Core.Global.Instance.ApiSettings = settings;
+            var signedIn = DorroZo.Core.Global.Instance.BelnetiaService.Authenticate(settings);
+            Console.WriteLine(signedIn ? "Signed in; credentials stored" : "Sign-in refused");
+            return signedIn;
         }
 
         public static List<T> Create<T>(Assembly plugin)

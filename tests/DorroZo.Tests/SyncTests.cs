@@ -30,6 +30,8 @@ namespace DorroZo.Tests
                 Assert.Equal("2", host.Scalar("SELECT COUNT(*) FROM plugin_belnetia_sa_cld_modules WHERE SiteId = 'site-alpha'"));
                 // The partner user was granted the Beta site it lacked.
                 Assert.Contains("u-1", console.State["Sites"][1]["Admins"].Values<string>());
+                Assert.Equal("site-alpha:128 site-beta:128 site-gamma:128", string.Join(" ", host.Rows("SELECT SiteId, AccessLevel FROM plugin_belnetia_sa_cld_sites ORDER BY SiteId").Rows
+                    .Cast<System.Data.DataRow>().Select(r => r[0] + ":" + r[1])));
                 // Alpha's statuses and endpoints come in two pages; both matched computers are stored.
                 Assert.Equal("1", host.Scalar("SELECT Infected FROM plugin_belnetia_sa_cd_skystatus WHERE ComputerID = 1"));
                 Assert.Equal("alpha-srv1", host.Scalar("SELECT HostName FROM plugin_belnetia_sa_cd_skystatus WHERE ComputerID = 2"));

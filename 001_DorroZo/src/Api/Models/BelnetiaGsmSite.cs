@@ -15,6 +15,8 @@ namespace DorroZo.Api.Models
         public string SiteId { get; set; }
         public string SiteName { get; set; }
         public string KeyCode { get; set; }
+        /// <summary>The partner user's access level on the site; 0 is none.</summary>
+        public int AccessLevel { get; set; }
         public bool Deactivated { get; set; }
         public bool AssignedComputersDeactivated { get; set; }
         public bool GlobalOverrides { get; set; }
