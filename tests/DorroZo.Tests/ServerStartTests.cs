@@ -32,7 +32,7 @@ namespace DorroZo.Tests
             var sync = new Sync2();
             sync.Initialize(host);
             var until = DateTime.Now.AddSeconds(30);
-            while (host.Scalar("SELECT LastCacheDNSSummaryExecution FROM plugin_belnetia_sa_pls_basic") == "" && DateTime.Now < until) System.Threading.Thread.Sleep(100);
+            while (host.Scalar("SELECT LastCacheSitesExecution FROM plugin_belnetia_sa_pls_basic") == "" && DateTime.Now < until) System.Threading.Thread.Sleep(100);
             sync.Decommision();
 
             Assert.Equal("13 20", host.Scalar("SELECT CONCAT(SUM(table_type = 'BASE TABLE'), ' ', SUM(table_type = 'VIEW')) FROM information_schema.tables WHERE table_schema = 'labtech' AND table_name LIKE 'plugin_belnetia_sa_%'"));
@@ -44,7 +44,7 @@ namespace DorroZo.Tests
                 "SELECT s.ScriptName FROM agents a JOIN alerttemplates t ON t.AlertActionID = a.AlertAction JOIN lt_scripts s ON s.ScriptId = t.ScriptID WHERE a.Name = 'Belnetia - Active Infections'"));
             Assert.Equal("Belnetia Poll Manage Console", host.Scalar("SELECT Name FROM remotecommands WHERE ID = 7001"));
             // Every timer action ran at the first tick.
-            Assert.Equal("4", host.Scalar("SELECT (LastPolicyResetExecution IS NOT NULL) + (LastCacheDataExecution IS NOT NULL) + (LastCacheClientsExecution IS NOT NULL) + (LastCacheDNSSummaryExecution IS NOT NULL) FROM plugin_belnetia_sa_pls_basic"));
+            Assert.Equal("5", host.Scalar("SELECT (LastPolicyResetExecution IS NOT NULL) + (LastCacheDataExecution IS NOT NULL) + (LastCacheClientsExecution IS NOT NULL) + (LastCacheDNSSummaryExecution IS NOT NULL) + (LastCacheSitesExecution IS NOT NULL) FROM plugin_belnetia_sa_pls_basic"));
 
             sync = new Sync2();
             sync.Initialize(host);

@@ -182,6 +182,10 @@ namespace DorroZo.LabTech.Server
                     _mainPluginTimer.AddIntervalTimedAction(new AutomateIntervalTimedAction("CacheDNSSummary",
                         CacheDNSSummary, host as IDatabaseAccess,
                         "plugin_belnetia_sa_pls_basic", Resources.PluginGuid));
+                    // The daily site sync, on CacheSitesTimerInterval.
+                    _mainPluginTimer.AddIntervalTimedAction(new AutomateIntervalTimedAction("CacheSites",
+                        CacheSites, host as IDatabaseAccess,
+                        "plugin_belnetia_sa_pls_basic", Resources.PluginGuid));
                     // If any registration above throws, Start is never reached and no periodic
                     // work runs until the next initialization.
                     _mainPluginTimer.Start();
