@@ -11,3 +11,6 @@ INSERT INTO software (ComputerID, Name) VALUES (1, 'Belnetia SecureAnywhere'), (
 INSERT INTO services (ComputerID, Name, State) VALUES (1, 'WRSVC', 'Running'), (2, 'WRSVC', 'Running'), (3, 'WRSVC', 'Running'), (4, 'WRSVC', 'Running');
 INSERT INTO plugin_belnetia_sa_cls_basic (ClientID, SiteId, SiteKeycode) VALUES (1, 'site-alpha', 'ALPHA-KEY-0001'), (2, 'site-beta', 'BETA-KEY-0002');
 INSERT INTO plugin_belnetia_sa_cd_skystatus (ComputerID, MachineId) VALUES (1, 'M-A1'), (2, 'M-A2'), (3, 'M-B1'), (4, 'M-B2');
+-- Control Center users: user 2 (class 3, allowed for the plug-in) and user 3 (class 5, not allowed).
+INSERT INTO users (UserID, Name, ClientID) VALUES (2, 'tech', '1'), (3, 'guest', '2');
+INSERT INTO userclasspluginpermissions (ClassID, PluginGuid) VALUES (3, 'e3d22023-780b-4551-b63b-c58c8f0604ba');

@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using LabTech.Interfaces;
+using DorroZo.Core;
 using DorroZo.Tabs.Computer.Navigation;
 
 namespace DorroZo.LabTech.ControlCenter
@@ -15,6 +16,8 @@ namespace DorroZo.LabTech.ControlCenter
         public void Initialize(IControlCenter host)
         {
             Host = host;
+            // The computer tab's page reads the host database through Global.
+            Global.Instance.Host = host as IDatabaseAccess;
         }
 
         /// <summary>
