@@ -22,9 +22,6 @@ namespace DorroZo.Tests
                 var sync = new Sync2();
                 sync.Initialize(host);
                 host.RunTimerAction("CacheData");
-                // The first sync has no last sync time yet, so DNS status comes with the second.
-                host.RunTimerAction("CacheData");
-                sync.Decommision();
 
                 Assert.Equal("3", host.Scalar("SELECT COUNT(*) FROM plugin_belnetia_sa_cld_sites"));
                 Assert.Equal("2", host.Scalar("SELECT COUNT(*) FROM plugin_belnetia_sa_cld_modules WHERE SiteId = 'site-alpha'"));
@@ -39,9 +36,17 @@ namespace DorroZo.Tests
                 // A machine id of site Beta on an Alpha computer is not taken, nor an unknown one.
                 Assert.Equal("", host.Scalar("SELECT HostName FROM plugin_belnetia_sa_cd_skystatus WHERE ComputerID = 3"));
                 Assert.Equal("0", host.Scalar("SELECT COUNT(*) FROM plugin_belnetia_sa_cd_skystatus WHERE MachineId = 'M-UNKNOWN'"));
-                // DNS status for the DNS-enabled client; the uninstalled endpoint's data removed.
-                Assert.Equal("340", host.Scalar("SELECT TrafficCountLast24Hours FROM plugin_belnetia_sa_cd_dnsstatus WHERE ComputerID = 1"));
+                // The uninstalled endpoint's data is removed.
                 Assert.Equal("0", host.Scalar("SELECT COUNT(*) FROM plugin_belnetia_sa_cd_skystatus WHERE ComputerID = 4"));
+
+                // An agent reports a machine id whose status did not change since the last sync: it
+                // is fetched on its own. The first sync had no last sync time, so DNS status comes now.
+                host.Execute("DELETE FROM plugin_belnetia_sa_cd_skystatus WHERE ComputerID = 3; INSERT INTO computers (ComputerID, ClientID, Name) VALUES (7, 1, 'stray-pc');" +
+                             "INSERT INTO plugin_belnetia_sa_cd_skystatus (ComputerID, MachineId) VALUES (7, 'M-UNKNOWN')");
+                host.RunTimerAction("CacheData");
+                sync.Decommision();
+                Assert.Equal("stray-pc", host.Scalar("SELECT HostName FROM plugin_belnetia_sa_cd_skystatus WHERE ComputerID = 7"));
+                Assert.Equal("340", host.Scalar("SELECT TrafficCountLast24Hours FROM plugin_belnetia_sa_cd_dnsstatus WHERE ComputerID = 1"));
                 var settings = host.Rows("SELECT LastSyncUtc, LastSyncError FROM plugin_belnetia_sa_pls_basic").Rows[0];
                 Assert.NotEqual("", settings["LastSyncUtc"].ToString());
                 Assert.Equal("0", settings["LastSyncError"].ToString());

@@ -60,7 +60,7 @@ namespace DorroZo.LabTech.Scripts
                 ("@LicenseData", script.LicenseData ?? ""), ("@ScriptData", script.ScriptData ?? ""),
                 ("@ScriptVersion", script.ScriptVersion.ToString()), ("@ScriptGuid", script.ScriptGuid),
                 ("@ScriptFlags", script.ScriptFlags.ToString()), ("@Parameters", script.Parameters ?? ""),
-                ("@Last_User", script.Last_User ?? "Plugin"), ("@Last_Date", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"))
+                ("@Last_User", script.Last_User ?? ""), ("@Last_Date", script.Last_Date.ToString("yyyy-MM-dd HH:mm:ss"))
             };
             var columns = values.Select(v => v.Item1.Substring(1)).ToList();
             var existing = _host.ParameterizedScalarQuery(Query("SELECT `ScriptId` FROM `lt_scripts` WHERE `ScriptGuid` = @ScriptGuid", ("@ScriptGuid", script.ScriptGuid)));
