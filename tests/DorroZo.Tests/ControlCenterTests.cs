@@ -95,9 +95,7 @@ INSERT INTO userclasspluginpermissions (ClassID, PluginGuid) VALUES (3, '{Lab.Re
         [Fact]
         public void PolicyAndPollServicesReachTheConsoleAndTheAgent()
         {
-            var host = Lab.Reset(schema: true);
-            host.SeedHost();
-            Lab.SaveCredentials();
+            var host = Lab.SignedIn();
             // PolicyService reads and writes the v3 tables (kept after a migration).
             host.Execute(@"CREATE TABLE plugin_belnetia3_clients LIKE plugin_belnetia_sa_cls_basic;
 CREATE TABLE plugin_belnetia3_settings (WorkstationPolicyName varchar(255), ServerPolicyName varchar(255));

@@ -62,6 +62,23 @@ namespace DorroZo.Tests
             host.Execute(System.IO.File.ReadAllText(File("demo.sql")));
         }
 
+        /// <summary>Plug-in tables, demo host data and stored credentials.</summary>
+        public static ServerHost SignedIn()
+        {
+            var host = Reset(schema: true);
+            host.SeedHost();
+            SaveCredentials();
+            return host;
+        }
+
+        /// <summary>The server start: the plug-in's Sync2.Initialize, as the host calls it.</summary>
+        public static LabTech.Server.Sync2 Start(this ServerHost host)
+        {
+            var sync = new LabTech.Server.Sync2();
+            sync.Initialize(host);
+            return sync;
+        }
+
         /// <summary>Stores the partner credentials through the plug-in's own model (secrets encrypted).</summary>
         public static void SaveCredentials(string password = "Passw0rd!")
         {

@@ -29,8 +29,7 @@ namespace DorroZo.Tests
         public void StartInstallsSchemaContentAndTimerAndASecondStartChangesNothing()
         {
             var host = Lab.Reset();
-            var sync = new Sync2();
-            sync.Initialize(host);
+            var sync = host.Start();
             var until = DateTime.Now.AddSeconds(30);
             while (host.Scalar("SELECT LastCacheSitesExecution FROM plugin_belnetia_sa_pls_basic") == "" && DateTime.Now < until) System.Threading.Thread.Sleep(100);
             sync.Decommision();
@@ -46,8 +45,7 @@ namespace DorroZo.Tests
             // Every timer action ran at the first tick.
             Assert.Equal("5", host.Scalar("SELECT (LastPolicyResetExecution IS NOT NULL) + (LastCacheDataExecution IS NOT NULL) + (LastCacheClientsExecution IS NOT NULL) + (LastCacheDNSSummaryExecution IS NOT NULL) + (LastCacheSitesExecution IS NOT NULL) FROM plugin_belnetia_sa_pls_basic"));
 
-            sync = new Sync2();
-            sync.Initialize(host);
+            sync = host.Start();
             sync.Decommision();
             Assert.Equal(first, Snapshot(host));
         }
@@ -69,8 +67,7 @@ INSERT INTO agents (Name) VALUES ('Belnetia 3 - Active Threats');");
                 Id = 1, ClientId = "v3-client", ClientSecret = "v3-secret".ToSecureString(), UserEmail = "v3@msp.example", Password = "v3-pass".ToSecureString(), ParentGsmKeyCode = "PARENT-0001"
             }, true);
 
-            var sync = new Sync2();
-            sync.Initialize(host);
+            var sync = host.Start();
             sync.Decommision();
 
             PartnerSettings api = Global.Instance.AutomateDatabaseContext.Table(typeof(PartnerSettings)).SelectOne(1, "id");
@@ -89,8 +86,7 @@ INSERT INTO agents (Name) VALUES ('Belnetia 3 - Active Threats');");
         {
             var host = Lab.Reset();
             host.Execute("CREATE TABLE plugin_belnetia_clientsettings (ClientID int)");
-            var sync = new Sync2();
-            sync.Initialize(host);
+            var sync = host.Start();
             sync.Decommision();
 
             Assert.Equal("", host.Scalar("SELECT DatabaseVersion FROM plugin_belnetia_sa_pls_basic"));

@@ -12,15 +12,12 @@ namespace DorroZo.Tests
         [Fact]
         public void CacheDataStoresConsoleDataForComputersMatchedInTheirSite()
         {
-            var host = Lab.Reset(schema: true);
-            host.SeedHost();
-            Lab.SaveCredentials();
+            var host = Lab.SignedIn();
             // 499 more endpoints in Alpha put its matched ones on the second page of 500.
             using (var console = Lab.Console(seed => ((JArray)seed["Sites"][0]["Endpoints"]).First.AddBeforeSelf(
                 Enumerable.Range(0, 499).Select(i => new JObject { ["EndpointId"] = "filler-" + i, ["MachineId"] = "FILLER-" + i }))))
             {
-                var sync = new Sync2();
-                sync.Initialize(host);
+                var sync = host.Start();
                 host.RunTimerAction("CacheData");
 
                 Assert.Equal("3", host.Scalar("SELECT COUNT(*) FROM plugin_belnetia_sa_cld_sites"));
@@ -56,13 +53,10 @@ namespace DorroZo.Tests
         [Fact]
         public void CacheClientsSyncsOnlyFlaggedSitesAndNotWhileInProgress()
         {
-            var host = Lab.Reset(schema: true);
-            host.SeedHost();
-            Lab.SaveCredentials();
+            var host = Lab.SignedIn();
             using (Lab.Console())
             {
-                var sync = new Sync2();
-                sync.Initialize(host);
+                var sync = host.Start();
                 host.Execute("UPDATE plugin_belnetia_sa_cls_basic SET LastSync = NULL, SyncNow = (ClientID = 2)");
                 host.Execute("UPDATE plugin_belnetia_sa_pls_basic SET CacheClientsInProgress = 1");
                 host.RunTimerAction("CacheClients");
@@ -82,13 +76,10 @@ namespace DorroZo.Tests
         [Fact]
         public void CacheDnsSummaryStoresDailyWindowsOfKnownSitesAndDropsOldOnes()
         {
-            var host = Lab.Reset(schema: true);
-            host.SeedHost();
-            Lab.SaveCredentials();
+            var host = Lab.SignedIn();
             using (Lab.Console())
             {
-                var sync = new Sync2();
-                sync.Initialize(host);
+                var sync = host.Start();
                 host.Execute("INSERT INTO plugin_belnetia_sa_cld_dnssummary (SiteId, Recency, RecordedDate) VALUES ('site-alpha', 7, DATE_SUB(CURDATE(), INTERVAL 10 DAY))");
                 host.RunTimerAction("CacheDNSSummary");
                 sync.Decommision();
@@ -103,13 +94,10 @@ namespace DorroZo.Tests
         [Fact]
         public void PolicyResetRestoresExpiredTemporaryPoliciesOnly()
         {
-            var host = Lab.Reset(schema: true);
-            host.SeedHost();
-            Lab.SaveCredentials();
+            var host = Lab.SignedIn();
             using (var console = Lab.Console(seed => seed["Sites"][0]["Endpoints"][1]["PolicyId"] = "pol-alpha-strict"))
             {
-                var sync = new Sync2();
-                sync.Initialize(host);
+                var sync = host.Start();
                 host.Execute(@"INSERT INTO plugin_belnetia_sa_cs_policy (ComputerID, SiteId, EndpointId, Is64Bit, IsPolicyAssignmentTemporary,
   TemporaryPolicyExpireTimeUtc, CurrentlyAssignedPolicyId, CurrentlyAssignedPolicyName, PreviouslyAssignedPolicyId, PreviouslyAssignedPolicyName) VALUES
   (1, 'site-alpha', 'ep-a1', 1, 1, DATE_FORMAT(UTC_TIMESTAMP() - INTERVAL 1 HOUR, '%Y-%m-%d %H:%i:%s'), 'pol-alpha-strict', 'Alpha Strict', 'pol-global-ws', 'Global Workstation'),
