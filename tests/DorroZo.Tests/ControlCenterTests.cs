@@ -93,7 +93,7 @@ INSERT INTO userclasspluginpermissions (ClassID, PluginGuid) VALUES (3, '{Lab.Re
         }
 
         [Fact]
-        public void PolicyAndPollServicesReachTheConsoleAndTheAgent()
+        public void DashboardServicesReachTheConsoleAndTheAgent()
         {
             var host = Lab.SignedIn();
             // PolicyService reads and writes the v3 tables (kept after a migration).
@@ -113,6 +113,8 @@ INSERT INTO plugin_belnetia3_Computers VALUES (1, 1, 'x'), (2, 1, 'x');");
                 });
                 PolicyService.SetDefaultPolicyForClients(new List<DashboardClientClient> { new DashboardClientClient { ClientId = 1, SiteId = "site-alpha" } });
                 BelnetiaAction.PollManagementConsole(new DashboardComputersComputer { ComputerID = 2, Is64Bit = true });
+                // The group dialog's list comes from the client's site.
+                Assert.Equal("Default Group,Servers,Deactivated Endpoints", string.Join(",", Global.Instance.BelnetiaService.GetBelnetiaGroups("site-alpha").Select(g => g.GroupName)));
 
                 var endpoints = console.State["Sites"][0]["Endpoints"];
                 Assert.Equal("pol-alpha-strict pol-global-server", endpoints[1]["PolicyId"] + " " + endpoints[2]["PolicyId"]);

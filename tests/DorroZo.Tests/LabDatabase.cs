@@ -44,6 +44,8 @@ namespace DorroZo.Tests
             var host = new ServerHost(database);
             Global.Instance.Host = host;
             Global.Instance.AutomateDatabaseContext = null;
+            Global.Instance.ApiSettings = null;
+            Global.Instance.ApplicationSettings = null;
             Assert.NotNull(Global.Instance.AutomateDatabaseContext);
             if (schema)
             {
@@ -87,6 +89,8 @@ namespace DorroZo.Tests
                 Id = 1, ClientId = "dorrozo-plugin", ClientSecret = "client-secret-1".ToSecureString(), UserEmail = "admin@msp.example",
                 Password = password.ToSecureString(), ParentGsmKeyCode = "PARENT-0001"
             }, true);
+            // Read back as the server start does.
+            Global.Instance.ApiSettings = Global.Instance.AutomateDatabaseContext.Table(typeof(PartnerSettings)).SelectOne(1, "id");
         }
 
         /// <summary>Starts the console stand-in on the address the plug-in's resources name.</summary>
