@@ -64,8 +64,8 @@ namespace WelraFenCWA.VelriRen_Automate
                 template = templates.SelectOne(monitor.AlertTemplateName, "Name");
             }
 
-            var scriptId = _databaseContext.Table(typeof(LtScript)).SelectAll()
-                .Cast<LtScript>().FirstOrDefault(s => s.ScriptName == monitor.AlertTemplateScriptName)?.ScriptId ?? 0;
+            LtScript script = _databaseContext.Table(typeof(LtScript)).SelectOne(monitor.AlertTemplateScriptName, "ScriptName");
+            var scriptId = script?.ScriptId ?? 0;
             var steps = _databaseContext.Table("alerttemplates", typeof(AlertTemplates));
             var linked = steps.SelectAll("WHERE AlertActionID = " + template.AlertActionID).Cast<AlertTemplates>()
                 .Any(s => s.ScriptID == scriptId && s.AlertAction == monitor.AlertAction);
