@@ -1,5 +1,11 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
 using DorroZo.Core;
+using SyvoRo.Core;
+using WelraFenCWA.Logging;
 using WelraFenCWA.VelriRen_Automate;
 using WelraFenCWA.VelriRen_Automate.Models;
 using Xunit;
@@ -53,6 +59,21 @@ namespace DorroZo.Tests
             Assert.Equal("1", host.Scalar("SELECT COUNT(*) FROM sensorchecks"));
             Assert.Equal(host.Scalar("SELECT FolderID FROM searchfolders WHERE Name = 'Antivirus Software'"), host.Scalar("SELECT FolderID FROM sensorchecks"));
             Assert.Equal("", host.Scalar("SELECT IFNULL(`SQL`, '') FROM sensorchecks"));
+        }
+
+        [Fact]
+        public void BothPluginLoggersWriteTheSharedLogFilesFromTwoThreadsAtOnce()
+        {
+            var mark = Guid.NewGuid().ToString("N");
+            var framework = new Logger { MaxFileSizeBytes = long.MaxValue };
+            var core = new RaLogger { MaxFileSizeBytes = long.MaxValue };
+            Task.WaitAll(
+                Task.Run(() => { for (var i = 0; i < 500; i++) framework.Info(mark); }),
+                Task.Run(() => { for (var i = 0; i < 500; i++) core.Info(mark); }));
+
+            Assert.Equal(framework.FolderPath, core.FolderPath);
+            var text = File.ReadAllText(Path.Combine(core.FolderPath, "DorroZoInfo.log"));
+            Assert.Equal(1000, text.Split('\n').Count(line => line.Contains(mark)));
         }
     }
 }

@@ -12,9 +12,9 @@ namespace SyvoRo.Core
     {
         /// <summary>
         /// Static, so every logger in the process shares one lock and writes never interleave in a
-        /// file.
+        /// file: the framework's Logger writes the same files and locks on this same object.
         /// </summary>
-        private static readonly object Locker = new object();
+        private static readonly object Locker = WelraFenCWA.Logging.Logger.Locker;
         private readonly string _folderPath;
         private readonly string _fileName;
 

@@ -11,9 +11,10 @@ namespace WelraFenCWA.Logging
   public class Logger
   {
     /// <summary>
-    /// The lock is static, so every Logger in the process writes to the files one at a time.
+    /// The lock is static, so every Logger in the process writes to the files one at a time;
+    /// RaLogger, which writes the same files, takes it too.
     /// </summary>
-    private static readonly object Locker = new object();
+    internal static readonly object Locker = new object();
     private readonly string _folderPath;
     private readonly string _fileName;
     private readonly LoggerError _error;
