@@ -188,9 +188,9 @@ namespace BelnetiaApi
             switch (call)
             {
                 case "PUT ":
-                    // The edit body comes as JSON, or as a form whose only value is the JSON.
-                    var edit = JObject.Parse(contentType != null && contentType.StartsWith("application/x-www-form-urlencoded") ? ParseQuery(content).Values.First() : content);
-                    EditSite(site, edit);
+                    // The edit body must be JSON.
+                    if (contentType == null || !contentType.StartsWith("application/json")) throw new ApiError(400, "The site edit must be a JSON body");
+                    EditSite(site, JObject.Parse(content));
                     return (200, "");
                 case "GET groups":
                     return Ok(new JObject { ["TotalCount"] = Array(site, "Groups").Count, ["Groups"] = Array(site, "Groups") });

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using DorroZo.Api.Models;
 using DorroZo.Core;
 using DorroZo.Database.Models;
 using WelraFenFramework.Extensions;
@@ -66,6 +68,14 @@ namespace DorroZo.Tests
                 Assert.NotEqual("old-refresh", Stored().RefreshToken.ToPlainString());
                 Assert.Equal("Alpha Corp", Global.Instance.BelnetiaService.GetBelnetiaSites("site-alpha")[0].SiteName);
             }
+        }
+
+        [Fact]
+        public void WritesToAnUnreachableConsoleFailWithoutACrash()
+        {
+            Lab.SignedIn();
+            Assert.Equal("Request failed!  Cannot create new Site.", Global.Instance.BelnetiaService.CreateBelnetiaGsmSite(new BelnetiaGsmCreateSite { SiteName = "Delta" }));
+            Global.Instance.BelnetiaService.DeactivateEndpoint(new List<string> { "ep-a1" }, "site-alpha");
         }
 
         [Fact]

@@ -133,6 +133,9 @@ INSERT INTO plugin_belnetia3_Computers VALUES (1, 1, 'x'), (2, 1, 'x');");
             Assert.Equal("0", settings.GetSetting(Lab.Resource("SelectedClientConfigSettingName")));
             settings.AddUpdateSetting(Lab.Resource("SelectedClientConfigSettingName"), "7");
             Assert.Equal("7", settings.GetSetting(Lab.Resource("SelectedClientConfigSettingName")));
+            var key = "Added" + Guid.NewGuid().ToString("N");
+            settings.AddUpdateSetting(key, "x");
+            Assert.Equal("x", settings.GetSetting(key));
 
             var logger = new ApplicationLogger("DorroZoTests");
             logger.Info("hello");

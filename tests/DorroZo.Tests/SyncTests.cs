@@ -37,8 +37,8 @@ namespace DorroZo.Tests
                 Assert.Equal("0", host.Scalar("SELECT COUNT(*) FROM plugin_belnetia_sa_cd_skystatus WHERE ComputerID = 4"));
 
                 // An agent reports a machine id whose status did not change since the last sync: it
-                // is fetched on its own. The first sync had no last sync time, so DNS status comes now.
-                host.Execute("DELETE FROM plugin_belnetia_sa_cd_skystatus WHERE ComputerID = 3; INSERT INTO computers (ComputerID, ClientID, Name) VALUES (7, 1, 'stray-pc');" +
+                // is fetched on its own, after computer 3, which the console does not know in Alpha.
+                host.Execute("INSERT INTO computers (ComputerID, ClientID, Name) VALUES (7, 1, 'stray-pc');" +
                              "INSERT INTO plugin_belnetia_sa_cd_skystatus (ComputerID, MachineId) VALUES (7, 'M-UNKNOWN')");
                 host.RunTimerAction("CacheData");
                 sync.Decommision();
@@ -47,6 +47,30 @@ namespace DorroZo.Tests
                 var settings = host.Rows("SELECT LastSyncUtc, LastSyncError FROM plugin_belnetia_sa_pls_basic").Rows[0];
                 Assert.NotEqual("", settings["LastSyncUtc"].ToString());
                 Assert.Equal("0", settings["LastSyncError"].ToString());
+            }
+        }
+
+        [Fact]
+        public void CacheDataDeactivatesComputersThatHaveNoSettingsRow()
+        {
+            var host = Lab.SignedIn();
+            host.Execute("INSERT INTO plugin_belnetia_sa_cls_basic (ClientID, SiteId, SiteKeycode) VALUES (3, 'site-gamma', 'GAMMA-KEY-0003');" +
+                         "INSERT INTO computers (ComputerID, ClientID, Name) VALUES (6, 3, 'gamma-pc'); INSERT INTO services (ComputerID, Name, State) VALUES (6, 'WRSVC', 'Running')");
+            // Computer 1 is deactivated in its status (its GSM endpoint is gone), computer 2 in its GSM endpoint.
+            using (Lab.Console(seed =>
+                   {
+                       seed["Sites"][0]["Statuses"][1]["Deactivated"] = seed["Sites"][0]["Endpoints"][2]["Deactivated"] = true;
+                       seed["Sites"][0]["Endpoints"][1].Remove();
+                   }))
+            {
+                var sync = host.Start();
+                host.RunTimerAction("CacheData");
+                sync.Decommision();
+
+                // Computers 1 and 2, and computer 6 of the deactivated site Gamma, which is still stored.
+                Assert.Equal("1:1 2:1 6:1", string.Join(" ", host.Rows("SELECT ComputerID, Deactivated FROM plugin_belnetia_sa_cs_basic ORDER BY ComputerID").Rows
+                    .Cast<System.Data.DataRow>().Select(r => r[0] + ":" + r[1])));
+                Assert.Equal("3", host.Scalar("SELECT COUNT(*) FROM plugin_belnetia_sa_cld_sites"));
             }
         }
     
@@ -109,6 +133,7 @@ INSERT INTO plugin_belnetia_sa_cd_consolegsm (ComputerID, EndpointId, PolicyId, 
                 Assert.Equal("pol-global-ws", console.State["Sites"][0]["Endpoints"][1].Value<string>("PolicyId"));
                 Assert.Equal("0 Global Workstation", string.Join(" ", host.Rows("SELECT IsPolicyAssignmentTemporary, CurrentlyAssignedPolicyName FROM plugin_belnetia_sa_cs_policy WHERE ComputerID = 1").Rows[0].ItemArray));
                 Assert.Equal("1 Alpha Strict", string.Join(" ", host.Rows("SELECT IsPolicyAssignmentTemporary, CurrentlyAssignedPolicyName FROM plugin_belnetia_sa_cs_policy WHERE ComputerID = 2").Rows[0].ItemArray));
+                Assert.Equal("pol-global-ws Global Workstation", string.Join(" ", host.Rows("SELECT PolicyId, PolicyName FROM plugin_belnetia_sa_cd_consolegsm WHERE ComputerID = 1").Rows[0].ItemArray));
                 Assert.Equal("1 7001 true", string.Join(" ", host.Rows("SELECT ComputerID, Command, Parameters FROM commands").Rows.Cast<System.Data.DataRow>().Select(r => string.Join(" ", r.ItemArray))));
             }
         }

@@ -76,6 +76,9 @@ namespace DorroZo.Api
                 // SetHeaders may then refresh again if the new timestamp is within the margin.
                 RefreshAccessToken();
                 SetHeaders();
+                // Sending disposes the content, so the retry sends a copy made beforehand.
+                var retryBody = new ByteArrayContent(body.ReadAsByteArrayAsync().ConfigureAwait(false).GetAwaiter().GetResult());
+                retryBody.Headers.ContentType = body.Headers.ContentType;
                 var response = _httpClient.PostAsync(endpoint ?? "", body).ConfigureAwait(false).GetAwaiter().GetResult();
                 var responseBody = response.Content.ReadAsStringAsync().ConfigureAwait(false).GetAwaiter().GetResult();
                 Global.Instance.Logger.Debug("Returned response.StatusCode = " + response.StatusCode + ", description = " + response.ReasonPhrase);
@@ -84,8 +87,7 @@ namespace DorroZo.Api
                 {
                     RefreshAccessToken();
                     SetHeaders();
-                    // The same HttpContent instance is sent a second time on retry.
-                    response = _httpClient.PostAsync(endpoint ?? "", body).ConfigureAwait(false).GetAwaiter().GetResult();
+                    response = _httpClient.PostAsync(endpoint ?? "", retryBody).ConfigureAwait(false).GetAwaiter().GetResult();
                     responseBody = response.Content.ReadAsStringAsync().ConfigureAwait(false).GetAwaiter().GetResult();
                     if (!response.IsSuccessStatusCode)
                     {
@@ -131,6 +133,9 @@ namespace DorroZo.Api
                 // first attempt returns the error body.
                 RefreshAccessToken();
                 SetHeaders();
+                // Sending disposes the content, so the retry sends a copy made beforehand.
+                var retryBody = new ByteArrayContent(body.ReadAsByteArrayAsync().ConfigureAwait(false).GetAwaiter().GetResult());
+                retryBody.Headers.ContentType = body.Headers.ContentType;
                 var response = _httpClient.PutAsync(endpoint ?? "", body).ConfigureAwait(false).GetAwaiter().GetResult();
                 var responseBody = response.Content.ReadAsStringAsync().ConfigureAwait(false).GetAwaiter().GetResult();
                 Global.Instance.Logger.Debug("Returned response.StatusCode = " + response.StatusCode + ", description = " + response.ReasonPhrase);
@@ -139,7 +144,7 @@ namespace DorroZo.Api
                 {
                     RefreshAccessToken();
                     SetHeaders();
-                    response = _httpClient.PutAsync(endpoint ?? "", body).ConfigureAwait(false).GetAwaiter().GetResult();
+                    response = _httpClient.PutAsync(endpoint ?? "", retryBody).ConfigureAwait(false).GetAwaiter().GetResult();
                     responseBody = response.Content.ReadAsStringAsync().ConfigureAwait(false).GetAwaiter().GetResult();
                     // After a retry, only 200 and 204 count as success. Other 2xx codes are
                     // treated as failures here.
@@ -429,8 +434,12 @@ namespace DorroZo.Api
                 Global.Instance.Logger.Debug(
                     "Creating Belnetia GSM Site Name: " + site.SiteName);
                 Global.Instance.Logger.Debug("Content : " + wrSite);
-                // Post can return null when an exception is caught. ToLower would then throw here.
+                // Post returns null when an exception is caught; that is already logged.
                 var jsonString = Post("service/api/console/gsm/" + Global.Instance.ApiSettings.ParentGsmKeyCode + "/sites", pageContent);
+                if (jsonString == null)
+                {
+                    return "Request failed!  Cannot create new Site.";
+                }
                 // An error body is recognised by the configured marker text, compared after
                 // lowercasing. On success the body is expected to carry a SiteId.
                 if (jsonString.ToLower().Contains(Resources.BelnetiaErrorMessageResponseCode))
@@ -656,7 +665,8 @@ namespace DorroZo.Api
                 var wrSetPolicy = JsonConvert.SerializeObject(belnetiaGsmDeactivateEndpoint);
                 var pageContent = new StringContent(wrSetPolicy, Encoding.UTF8, "application/json");
                 var jsonString = Post("service/api/console/gsm/" + Global.Instance.ApiSettings.ParentGsmKeyCode + "/sites/" + siteId + "/endpoints/deactivate", pageContent);
-                if (jsonString.ToLower().Contains(Resources.BelnetiaErrorMessageResponseCode))
+                // A null body means Post caught and logged an exception.
+                if (jsonString != null && jsonString.ToLower().Contains(Resources.BelnetiaErrorMessageResponseCode))
                 {
 
                     var errorResponse = JsonConvert.DeserializeObject<ErrorResponse>(jsonString, JsonConverter.Settings);
@@ -787,17 +797,12 @@ namespace DorroZo.Api
                 var wrSetPolicy = JsonConvert.SerializeObject(belnetiaGsmSetPolicy);
 
                 // This request uses the data client's current default headers as they stand. No
-                // refresh, 401 retry or response check is made, and the method returns true
-                // whenever authentication is allowed.
+                // refresh or 401 retry is made; the result is whether the console accepted it.
                 var request = new HttpRequestMessage(HttpMethod.Put, "service/api/console/gsm/" + Global.Instance.ApiSettings.ParentGsmKeyCode +
                     "/sites/" + siteId);
-                request.Content = new FormUrlEncodedContent(new Dictionary<string, string>
-                {
-                    {"Application/Json", wrSetPolicy}
-                });
+                request.Content = new StringContent(wrSetPolicy, Encoding.UTF8, "application/json");
 
-                _httpClient.SendAsync(request).ConfigureAwait(false).GetAwaiter().GetResult();
-                return true;
+                return _httpClient.SendAsync(request).ConfigureAwait(false).GetAwaiter().GetResult().IsSuccessStatusCode;
             }
             return false;
         }

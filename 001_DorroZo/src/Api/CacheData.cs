@@ -114,7 +114,7 @@ namespace DorroZo.Api
 
                     var summaryResponse = Global.Instance.BelnetiaService.GetBelnetiaDnsSummary(historicDate, endDateTime);
 
-                    if (summaryResponse != null)
+                    if (summaryResponse?.Sites != null)
                     {
                         Global.Instance.Logger.Info($"{summaryResponse.Sites?.Count} incoming dns summaries");
 
@@ -170,12 +170,16 @@ namespace DorroZo.Api
                 Global.Instance.Logger.Debug("last sync " + Global.Instance.ApplicationSettings.LastSyncUtc);
 
                 var lastSync = DateTime.MinValue;
-                // If LastSyncUtc does not parse, lastSync stays at DateTime.MinValue. Subtracting
-                // an hour from MinValue throws, and the catch below then logs it and the DNS pass
-                // ends.
+                // If LastSyncUtc does not parse (no sync yet), every status is asked for: from the
+                // earliest time that the hour taken off here and the day taken off by the service
+                // leave valid.
                 if (DateTime.TryParse(Global.Instance.ApplicationSettings.LastSyncUtc, out lastSync))
                 {
                     lastSync = Convert.ToDateTime(Global.Instance.ApplicationSettings.LastSyncUtc);
+                }
+                else
+                {
+                    lastSync = DateTime.MinValue.AddDays(1).AddHours(1);
                 }
 
                 var dnsEndpointStatuses = Global.Instance.BelnetiaService.GetBelnetiaDnsEndpointsStatus(
@@ -280,9 +284,9 @@ namespace DorroZo.Api
                                 Global.Instance.AutomateDatabaseContext.Table(typeof(ComputerDataSkyStatus))
                                     .Insert(skyStatusEndpoint, true);
 
-                                // Update Computer Settings
+                                // Update Computer Settings; a computer without a settings row gets one
                                 var computerSetting = Global.Instance.AutomateDatabaseContext.Table(typeof(ComputerSettings))
-                                    .SelectOne(computer.ComputerID, "ComputerID", false);
+                                    .SelectOne(computer.ComputerID, "ComputerID", false) ?? new ComputerSettings { ComputerID = computer.ComputerID };
 
                                 // A deactivated endpoint always deactivates its computer.
                                 // Reactivation happens only when a settings row exists and is
@@ -349,9 +353,9 @@ namespace DorroZo.Api
                                     Global.Instance.AutomateDatabaseContext.Table(typeof(ComputerDataGsm))
                                         .Insert(gsmEndpoint, true);
 
-                                    // Update Computer Settings
+                                    // Update Computer Settings; a computer without a settings row gets one
                                     var computerSetting = Global.Instance.AutomateDatabaseContext.Table(typeof(ComputerSettings))
-                                        .SelectOne(computer.ComputerID, "ComputerID", false);
+                                        .SelectOne(computer.ComputerID, "ComputerID", false) ?? new ComputerSettings { ComputerID = computer.ComputerID };
 
                                     if (gsmEndpoint.Deactivated)
                                     {
@@ -461,7 +465,7 @@ namespace DorroZo.Api
             foreach (var inst in installed)
             {
                 var computerSetting = Global.Instance.AutomateDatabaseContext.Table(typeof(ComputerSettings))
-                    .SelectOne(inst.ComputerID, "ComputerID");
+                    .SelectOne(inst.ComputerID, "ComputerID") ?? new ComputerSettings { ComputerID = inst.ComputerID };
 
                 if (Global.Instance.AutomateDatabaseContext.Table(typeof(Installed)).SelectOne(inst.ComputerID, "ComputerID") != null)
                 {
@@ -500,11 +504,11 @@ namespace DorroZo.Api
                 
                 var endpoint = Global.Instance.BelnetiaService.GetBelnetiaSkyStatusEndpoint(info.SiteKeycode, info.MachineId);
 
-                // A null endpoint for one computer ends the whole pass with return, so computers
-                // later in the list are not refreshed in this run.
+                // A computer the console returns no endpoint for is skipped; the others are still
+                // refreshed.
                 if (endpoint == null)
                 {
-                    return;
+                    continue;
                 }
 
                 endpoint.ComputerID = info.ComputerID;

@@ -69,7 +69,8 @@ namespace DorroZo.Core.Config
                 // The file is reread on every call, so changes made outside this class are picked
                 // up.
                 dynamic jsonObj = JsonConvert.DeserializeObject(File.ReadAllText(_pluginSettingsPath));
-                if (!string.IsNullOrEmpty(jsonObj[key].ToString()))
+                // A key not yet in the file reads as null and is added below.
+                if (!string.IsNullOrEmpty(jsonObj[key]?.ToString()))
                 {
                     jsonObj[key] = value;
                     string output = JsonConvert.SerializeObject(jsonObj);
@@ -78,7 +79,7 @@ namespace DorroZo.Core.Config
                 }
                 else
                 {
-                    jsonObj.Values.key = value;
+                    jsonObj[key] = value;
                     string output = JsonConvert.SerializeObject(jsonObj);
                     File.WriteAllText(_pluginSettingsPath, output);
                 }

@@ -32,7 +32,7 @@ namespace DorroZo.Core.Converters
             {
                 // The value is parsed with the current culture and converted to universal time. A
                 // string with no zone marker is treated as local time and shifted.
-                var parsedUtc = DateTime.Parse(value.ToString(), CultureInfo.CurrentCulture, DateTimeStyles.AdjustToUniversal);
+                var parsedUtc = DateTime.Parse(value.ToString(), CultureInfo.CurrentCulture, DateTimeStyles.AssumeLocal | DateTimeStyles.AdjustToUniversal);
                 return parsedUtc.ToString(_currentCulture) + " UTC";
             }
 

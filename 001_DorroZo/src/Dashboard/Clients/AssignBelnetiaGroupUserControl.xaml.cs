@@ -92,6 +92,7 @@ namespace DorroZo.Dashboard.Clients
 
 		private void SaveData()
 		{
+			Exception saveError = null;
 			foreach (var client in SelectedClients)
 			{
 				try
@@ -108,14 +109,18 @@ namespace DorroZo.Dashboard.Clients
 				catch (Exception ex)
 				{
 					Global.Instance.Logger.Error(ex, "Error inserting Workstation and Server info into clients table");
+					saveError = ex;
 				}
 			}
+			// The other clients are saved first; the failure then reaches the loader, which shows it
+			// instead of raising SaveEventHandler.
+			if (saveError != null) throw saveError;
 		}
 
 		private void SaveButton_OnClick(object sender, RoutedEventArgs e)
 		{
 			var loader = new Loader(Global.Instance.DashboardNavigationUserControl, "Saving Belnetia group data...");
-			// SaveEventHandler is raised only after SaveData has finished.
+			// SaveEventHandler is raised only after SaveData has finished without an error.
 			loader.RunAsync(SaveData, () =>
 				{
 					SaveEventHandler?.Invoke(sender, e);
@@ -216,6 +221,8 @@ namespace DorroZo.Dashboard.Clients
 			{
 				
 				Global.Instance.Logger.Error(ex, "Error refreshing data");
+				// Without the group list the dialog cannot be used, so it is closed.
+				if (_backgroundLoadedBelnetiaGroupList == null) _closeNoSiteIdOrOverridden = true;
 			}
 		}
 

@@ -553,10 +553,9 @@ namespace DorroZo.LabTech.Server
                             if (threat != null)
                             {
                                 threat.ComputerID = policy.ComputerID;
-                                // Previous was already cleared above, so this writes empty
-                                // PolicyId and PolicyName.
-                                threat.PolicyId = policy.PreviouslyAssignedPolicyId;
-                                threat.PolicyName = policy.PreviouslyAssignedPolicyName;
+                                // Current holds the restored policy now; Previous was cleared above.
+                                threat.PolicyId = policy.CurrentlyAssignedPolicyId;
+                                threat.PolicyName = policy.CurrentlyAssignedPolicyName;
                                 Global.Instance.AutomateDatabaseContext.Table(typeof(ComputerDataGsm)).Insert(threat,
                                     true);
                             }

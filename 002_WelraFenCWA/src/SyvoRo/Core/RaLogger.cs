@@ -55,8 +55,13 @@ namespace SyvoRo.Core
         /// <param name="ex"></param>
         public void LogWebException(WebException ex)
         {
-            // A WebException with no response is not logged at all.
-            if (ex.Response != null)
+            // A WebException with no response (timeout, name resolution, refused connection) is
+            // logged without a body.
+            if (ex.Response == null)
+            {
+                Error(ex);
+            }
+            else
             {
                 using (var wr = (HttpWebResponse)ex.Response)
                 {

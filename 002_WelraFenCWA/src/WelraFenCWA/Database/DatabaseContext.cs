@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
@@ -234,8 +235,8 @@ namespace WelraFenCWA.Database
 
     public DateTime GetServerDatetime()
     {
-      // The server formats its local time as text, for example "March 05, 2024 01:02:03 PM", and
-      // that text is parsed under the current culture.
+      // The server formats its local time as English text, for example "March 05, 2024 01:02:03
+      // PM", so that text is parsed under the invariant culture.
       var sql = "Select DATE_FORMAT(NOW(), '%M %d, %Y %r')";
       var query = new ParameterizedQuery {Query = sql};
       var ds = Host.ParameterizedQuery(query);
@@ -244,7 +245,7 @@ namespace WelraFenCWA.Database
         var table = ds.Tables[0];
         if (table.Rows.Count > 0)
         {
-          return Convert.ToDateTime(table.Rows[0][0]);
+          return Convert.ToDateTime(table.Rows[0][0], CultureInfo.InvariantCulture);
         }
       }
       // DateTime.MinValue is returned when the query gives no row.

@@ -776,10 +776,8 @@ namespace WelraFenCWA.Database
                         logger.Error(ex);
                         logger.Info(sql.ToString());
                         logger.Info(table.Attribute("name")?.Value);
-                        // Clearing the builder throws away every ADD and MODIFY already collected
-                        // for this table, not only the failing one.
-                        sql = new StringBuilder(string.Empty);
-                        // Clear the sql string so the next query does not include the old one.
+                        // Only the failing column is skipped; the ADD and MODIFY statements already
+                        // collected for this table are kept.
                         logger.Debug(sql.ToString());
                         // It's now debug since we are finding DB's that don't have the expected descriptions of MySQL versions.  We don't want to show a message.
                     }

@@ -106,9 +106,10 @@ namespace WelraFenCWA.Database
                             if (val.Count > 0 && !InAssembly(val[0].GetType()))
                             {
                                 var sb = new StringBuilder();
+                                var index = 0;
                                 foreach (var item in val)
                                 {
-                                    if (item.Equals(val[0]))
+                                    if (index++ == 0)
                                     {
                                         sb.AppendFormat("{0}", item);
                                     }
@@ -374,7 +375,8 @@ namespace WelraFenCWA.Database
 
         private IParameterizedQuery Validate(ParameterizedQuery pq)
         {
-            pq = UpdateAesQuery(pq);
+            // Every value stays a bound parameter; UpdateAesQuery would paste a value that holds
+            // its marker into the SQL text.
             return pq;
         }
 
@@ -496,6 +498,16 @@ namespace WelraFenCWA.Database
                         whereClause.Add($"{property.Key} = {name}");
                         parameters.Add(new QueryParameter(name, (string)property.Value));
                     }
+                    else if (property.Value == DBNull.Value)
+                    {
+                        whereClause.Add($"{property.Key} IS NULL");
+                    }
+                    else
+                    {
+                        var name = "@" + property.Key;
+                        whereClause.Add($"{property.Key} = {name}");
+                        parameters.Add(new QueryParameter(name, ValueToSql(property.Value)));
+                    }
                 }
 
                 var sqlQuery = "SELECT * FROM " + Table + " WHERE " + string.Join(" AND ", whereClause);
@@ -565,8 +577,8 @@ namespace WelraFenCWA.Database
             }
 
             statement = statement.Replace(
-                "*",
-                string.Join(", ", columns.Select(column => "t." + column)));
+                "SELECT *",
+                "SELECT " + string.Join(", ", columns.Select(column => "t." + column)));
 
             var parms = new ParameterizedQuery()
             {
@@ -678,6 +690,16 @@ namespace WelraFenCWA.Database
                 {
                     strCriteria.Append(" " + pair.Key + " = '" + (pair.Value as DateTime?)?.ToString("yyyy-MM-dd HH:mm:ss") + "'");
                 }
+                else if (pair.Value == null || pair.Value is DBNull)
+                {
+                    strCriteria.Append(string.Format(" {0} IS NULL", pair.Key));
+                }
+                else
+                {
+                    var name = "@criteria" + parms.Count;
+                    strCriteria.Append(string.Format(" {0} = {1}", pair.Key, name));
+                    parms.Add(new QueryParameter(name, ValueToSql(pair.Value)));
+                }
             }
 
             var sqlQuery = $"Delete FROM {Table}  {strCriteria};";
@@ -695,10 +717,16 @@ namespace WelraFenCWA.Database
         {
             StringBuilder strCriteria = new StringBuilder();
             var parms = new List<IQueryParameter>();
-            if (Values.OfType<string>().Any())
+            // An empty list matches no row, so nothing is deleted.
+            if (!Values.Any())
+            {
+                return;
+            }
+            // Strings and values of any type without a branch below are bound as parameters.
+            if (Values.OfType<string>().Any() || !Values.All(v => v is int || v is long || v is float || v is double || v is DateTime))
             {
                 strCriteria.AppendFormat("WHERE {0} in ({1})", ColumnName, string.Join(", ", Values.Select((s, i) => "@value" + i).ToArray()));
-                parms.AddRange(Values.Select((s, i) => new QueryParameter("@value" + i, Convert.ToString(s))));
+                parms.AddRange(Values.Select((s, i) => new QueryParameter("@value" + i, ValueToSql(s))));
             }
             else if (Values.OfType<int>().Any() || Values.OfType<long>().Any() || Values.OfType<float>().Any() || Values.OfType<double>().Any())
             {
@@ -723,10 +751,11 @@ namespace WelraFenCWA.Database
             var strCriteria = new StringBuilder();
             var parms = new List<IQueryParameter>();
 
-            if (Values.OfType<string>().Any())
+            // Strings and values of any type without a branch below are bound as parameters.
+            if (Values.OfType<string>().Any() || !Values.All(v => v is int || v is long || v is float || v is double || v is DateTime))
             {
                 strCriteria.AppendFormat("WHERE {0} not in ({1})", ColumnName, string.Join(", ", Values.Select((s, i) => "@value" + i).ToArray()));
-                parms.AddRange(Values.Select((s, i) => new QueryParameter("@value" + i, Convert.ToString(s))));
+                parms.AddRange(Values.Select((s, i) => new QueryParameter("@value" + i, ValueToSql(s))));
             }
             else if (Values.OfType<int>().Any() || Values.OfType<long>().Any() || Values.OfType<float>().Any() || Values.OfType<double>().Any())
             {
@@ -779,8 +808,8 @@ namespace WelraFenCWA.Database
 
             var create = new StringBuilder("CREATE TABLE " + dupeTable + " SELECT * FROM ( SELECT ");
 
-            //add all columns from the Entity
-            foreach (var property in _modelType.GetProperties())
+            //add all columns from the Entity: mapped properties, without lists of child models
+            foreach (var property in Models[ModelType].Where(p => !(p.PropertyType.Name.StartsWith("List") && InAssembly(p.PropertyType.GetGenericArguments()[0]))))
             {
                 create.Append(property.Name + ", ");
             }

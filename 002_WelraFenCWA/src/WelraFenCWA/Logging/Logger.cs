@@ -42,8 +42,13 @@ namespace WelraFenCWA.Logging
 
     public void LogWebException(WebException ex)
     {
-      // Without a response body there is nothing to log, and the exception is skipped.
-      if (ex.Response == null) return;
+      // Without a response (timeout, name resolution, refused connection) the exception is logged
+      // without a body.
+      if (ex.Response == null)
+      {
+        Error(ex);
+        return;
+      }
       using (var response = (HttpWebResponse)ex.Response)
       using (var reader = new StreamReader(response.GetResponseStream() ?? throw new InvalidOperationException("HttpWebResponse is Null")))
       {
@@ -74,7 +79,8 @@ namespace WelraFenCWA.Logging
       // together.
       if (message != null) Write(message, LogType.Error);
       Write(uid, LogType.Error);
-      Write(stackTrace + exception.Message + Environment.NewLine + innerExceptionMessage, LogType.Error);
+      // This write also fills the record's version fields and the calling class.
+      Write(stackTrace + exception.Message + Environment.NewLine + innerExceptionMessage, LogType.Error, setError: true);
       Write("ERROR [" + uid + "]", LogType.Info);
       Debug("ERROR [" + uid + "]");
       //Create and Log Error Object

@@ -311,9 +311,9 @@ namespace WelraFenCWA.VelriRen_Automate
                 {
                     foreach (int? i in children2ParentsList[groupName])
                     {
-                        // Plain substring check: with ",12," present, ID 1 or 2 counts as present
-                        // and is not added.
-                        if (!parents.Contains(i.ToString()))
+                        // The ID is matched with its commas, so ",12," does not count as holding
+                        // ID 1 or 2.
+                        if (!parents.Contains($",{i},"))
                             parents += $"{i},";
                     }
                 }
@@ -324,7 +324,7 @@ namespace WelraFenCWA.VelriRen_Automate
                 {
                     foreach (int? i in parents2ChildrenList[groupName])
                     {
-                        if (!children.Contains(i.ToString()))
+                        if (!children.Contains($",{i},"))
                             children += $"{i},";
                     }
                 }

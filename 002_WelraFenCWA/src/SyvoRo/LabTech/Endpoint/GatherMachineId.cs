@@ -44,6 +44,7 @@ namespace SyvoRo.LabTech.Endpoint
 
                 var d = statusKey?.GetValue("DeviceMID");
                 var i = statusKey?.GetValue("InstanceMID");
+                statusKey?.Close();
 
                 if (d != null && i != null)
                 {

@@ -40,8 +40,8 @@ namespace SyvoRo.LabTech.Server
                 if (data.HasKeys())
                 {
                     // Keys with an empty ID still report success without saving anything.
-                    if (!string.IsNullOrEmpty(data["MachineId"]))
-                        SaveMachineId(computerId, data["MachineId"]);
+                    if (!string.IsNullOrEmpty(data["MachineId"]) && !SaveMachineId(computerId, data["MachineId"]))
+                        return "Nothing happened on Gather Machine ID";
                     return "successfully saved the machineid";
                 }
                 if (!DeleteMachineId(computerId)) return "Nothing happened on Gather Machine ID";
@@ -100,7 +100,7 @@ namespace SyvoRo.LabTech.Server
         /// Always updates the SkyStatus row; the GSM row is updated only when the computer's GSM
         /// status matches the configured code.
         /// </summary>
-        private void SaveMachineId(int computerId, string machineId)
+        private bool SaveMachineId(int computerId, string machineId)
         {
             try
             {
@@ -123,10 +123,9 @@ namespace SyvoRo.LabTech.Server
                 Global.Instance.Logger.Debug($"Querying SkyStatus for Computer ID: {computerId}");
                 Global.Instance.Logger.Debug($"Querying GsmStatus for Computer ID: {computerId}");
 
-                // If this computer has no GSM status row, this throws, and the catch keeps the
-                // SkyStatus save already made.
+                // A computer with no GSM status row has no GSM row to update.
                 if (((ComputerGsmStatus)Global.Instance.AutomateDatabaseContext.Table(typeof(ComputerGsmStatus))
-                        .SelectOne(computerId, "ComputerID")).GsmStatus == Properties.Resources.GsmCode)
+                        .SelectOne(computerId, "ComputerID"))?.GsmStatus == Properties.Resources.GsmCode)
                 {
                     Global.Instance.Logger.Debug($"Querying Gsm for Computer ID: {computerId}");
 
@@ -145,10 +144,12 @@ namespace SyvoRo.LabTech.Server
                 }
 
                 Global.Instance.Logger.Info($"Saved Machine ID: {machineId} for Computer ID: {computerId}");
+                return true;
             }
             catch (Exception e)
             {
                 Global.Instance.Logger.Error(e);
+                return false;
             }
         }
 

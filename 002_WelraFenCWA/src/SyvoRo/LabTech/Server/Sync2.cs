@@ -30,7 +30,7 @@ namespace SyvoRo.LabTech.Server
 
                 // Only non-mac machines that list software matching "Belnetia SecureAnywhere" are
                 // picked.
-                var queryComputerIDs = "SELECT c.ComputerId FROM computers c LEFT JOIN software s ON s.computerID = c.ComputerID LEFT JOIN `plugin_belnetia_sa_cd_consolegsm` pc ON s.`ComputerID` = pc.`ComputerId` WHERE(pc.`MachineId`='' OR pc.`MachineId` IS NULL) AND s.`Name` LIKE '%Belnetia SecureAnywhere%' AND c.OS NOT LIKE '%mac%';";
+                var queryComputerIDs = "SELECT DISTINCT c.ComputerId FROM computers c LEFT JOIN software s ON s.computerID = c.ComputerID LEFT JOIN `plugin_belnetia_sa_cd_consolegsm` pc ON s.`ComputerID` = pc.`ComputerId` WHERE(pc.`MachineId`='' OR pc.`MachineId` IS NULL) AND s.`Name` LIKE '%Belnetia SecureAnywhere%' AND c.OS NOT LIKE '%mac%';";
                 
 
 
