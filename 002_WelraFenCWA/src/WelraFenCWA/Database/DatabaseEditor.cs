@@ -492,18 +492,13 @@ namespace WelraFenCWA.Database
                     {
                         whereClause.Add($"{property.Key} = {property.Value}");
                     }
-                    else if (typeof(string) == property.Value.GetType())
-                    {
-                        var name = "@" + property.Key;
-                        whereClause.Add($"{property.Key} = {name}");
-                        parameters.Add(new QueryParameter(name, (string)property.Value));
-                    }
                     else if (property.Value == DBNull.Value)
                     {
                         whereClause.Add($"{property.Key} IS NULL");
                     }
                     else
                     {
+                        // Strings and every other type are bound as parameters.
                         var name = "@" + property.Key;
                         whereClause.Add($"{property.Key} = {name}");
                         parameters.Add(new QueryParameter(name, ValueToSql(property.Value)));
@@ -676,13 +671,7 @@ namespace WelraFenCWA.Database
                 if (strCriteria.Length > 7)
                     strCriteria.Append(" AND ");
 
-                if (pair.Value is string)
-                {
-                    var name = "@criteria" + parms.Count;
-                    strCriteria.Append(string.Format(" {0} = {1}", pair.Key, name));
-                    parms.Add(new QueryParameter(name, (string)pair.Value));
-                }
-                else if (pair.Value is int || pair.Value is long || pair.Value is float || pair.Value is double)
+                if (pair.Value is int || pair.Value is long || pair.Value is float || pair.Value is double)
                 {
                     strCriteria.Append(string.Format(" {0} = {1}", pair.Key, pair.Value));
                 }
@@ -696,6 +685,7 @@ namespace WelraFenCWA.Database
                 }
                 else
                 {
+                    // Strings and every other type are bound as parameters.
                     var name = "@criteria" + parms.Count;
                     strCriteria.Append(string.Format(" {0} = {1}", pair.Key, name));
                     parms.Add(new QueryParameter(name, ValueToSql(pair.Value)));
