@@ -192,17 +192,17 @@ namespace DorroZo.Api
             // AccessTokenTimestamp stores the expiry moment (now + expires_in), so this difference
             // is the seconds left until expiry, not the age. It is negative once the token has
             // expired. A token with 30 seconds left gives 30 < 60, so the token is refreshed here.
-            double numberOfSecondsAgo = accessTokenDateTime.Subtract(DateTime.Now).TotalSeconds;
-            if (numberOfSecondsAgo >= tokenRefreshSeconds)
+            double secondsUntilExpiry = accessTokenDateTime.Subtract(DateTime.Now).TotalSeconds;
+            if (secondsUntilExpiry >= tokenRefreshSeconds)
             {
-                Global.Instance.Logger.Info("Token expiration in " + numberOfSecondsAgo + " seconds");
+                Global.Instance.Logger.Info("Token expiration in " + secondsUntilExpiry + " seconds");
             }
             else
             {   
                 Global.Instance.Logger.Info("Token expired");
 
             }
-            if (numberOfSecondsAgo < tokenRefreshSeconds)
+            if (secondsUntilExpiry < tokenRefreshSeconds)
                 RefreshAccessToken();
 
             // The headers are cleared before re-adding. Otherwise Accept, Authorization and the
@@ -224,7 +224,7 @@ namespace DorroZo.Api
             httpClient.DefaultRequestHeaders.UserAgent.Add(userAgent);
         }
         
-        public void SetApiError(HttpResponseMessage httpResponseMessage, ErrorResponse errorReponse) {
+        public void SetApiError(HttpResponseMessage httpResponseMessage, ErrorResponse errorResponse) {
             try {
                 // The stored error list is read from the Settings row, the new error is appended,
                 // and the whole context is written back. Earlier entries are kept, so the list
@@ -234,11 +234,11 @@ namespace DorroZo.Api
                 var apiError = new ApiError();
                 apiError.ErrorCode = httpResponseMessage.StatusCode.ToString();
                 apiError.Url = httpResponseMessage.RequestMessage.RequestUri.OriginalString;
-                apiError.Response = errorReponse;
+                apiError.Response = errorResponse;
                 // A 401 or a "User does not have" description marks the error as an invalidation
                 // signal. The check reads ErrorDescription without a null guard, so a missing
                 // description throws and is caught below.
-                apiError.InvalidationSignal = IsInvalidationSignal(httpResponseMessage, errorReponse);
+                apiError.InvalidationSignal = IsInvalidationSignal(httpResponseMessage, errorResponse);
 
                 existingApiErrorContext.ApiErrors.Add(apiError);
                 Global.Instance.ApplicationSettings.ApiErrorContext = JsonConvert.SerializeObject(existingApiErrorContext);
@@ -252,8 +252,8 @@ namespace DorroZo.Api
             }
         }
 
-        bool IsInvalidationSignal(HttpResponseMessage httpResponseMessage, ErrorResponse errorReponse) {
-            return httpResponseMessage.StatusCode == HttpStatusCode.Unauthorized || errorReponse.ErrorDescription.Contains("User does not have");
+        bool IsInvalidationSignal(HttpResponseMessage httpResponseMessage, ErrorResponse errorResponse) {
+            return httpResponseMessage.StatusCode == HttpStatusCode.Unauthorized || errorResponse.ErrorDescription.Contains("User does not have");
         }
         
         /// <summary>
@@ -662,8 +662,8 @@ namespace DorroZo.Api
                 var belnetiaGsmDeactivateEndpoint = new BelnetiaGsmDeactivateEndpointList(string.Join(",", endpoints));
 
 
-                var wrSetPolicy = JsonConvert.SerializeObject(belnetiaGsmDeactivateEndpoint);
-                var pageContent = new StringContent(wrSetPolicy, Encoding.UTF8, "application/json");
+                var wrDeactivateEndpoints = JsonConvert.SerializeObject(belnetiaGsmDeactivateEndpoint);
+                var pageContent = new StringContent(wrDeactivateEndpoints, Encoding.UTF8, "application/json");
                 var jsonString = Post("service/api/console/gsm/" + Global.Instance.ApiSettings.ParentGsmKeyCode + "/sites/" + siteId + "/endpoints/deactivate", pageContent);
                 // A null body means Post caught and logged an exception.
                 if (jsonString != null && jsonString.ToLower().Contains(Resources.BelnetiaErrorMessageResponseCode))
@@ -671,7 +671,7 @@ namespace DorroZo.Api
 
                     var errorResponse = JsonConvert.DeserializeObject<ErrorResponse>(jsonString, JsonConverter.Settings);
                     Global.Instance.Logger.Error(
-                        new Exception("Error deactivating endpoints: " + wrSetPolicy + " for site ID:" + siteId),
+                        new Exception("Error deactivating endpoints: " + wrDeactivateEndpoints + " for site ID:" + siteId),
                         errorResponse.ErrorDescription);
                 }
             }
@@ -980,18 +980,18 @@ namespace DorroZo.Api
             {
                 // The site is fetched first so that the edit body carries its current name,
                 // billing and policy fields. The PUT would otherwise clear them.
-                var wrGroup = GetBelnetiaSites(siteId).FirstOrDefault();
-                if (wrGroup != null)
+                var wrSite = GetBelnetiaSites(siteId).FirstOrDefault();
+                if (wrSite != null)
                 {
-                    var wsite = new EditGsmSiteContent()
+                    var editSiteContent = new EditGsmSiteContent()
                     {
                         Modules = new List<EditModule>(),
-                        SiteName = wrGroup.SiteName,                           
-                        GlobalOverrides = wrGroup.GlobalOverrides,
-                        GlobalPolicies = wrGroup.GlobalPolicies,
-                        BillingCycle = wrGroup.BillingCycle,
-                        BillingDate = wrGroup.BillingDate,
-                        PolicyId = wrGroup.PolicyId,
+                        SiteName = wrSite.SiteName,                           
+                        GlobalOverrides = wrSite.GlobalOverrides,
+                        GlobalPolicies = wrSite.GlobalPolicies,
+                        BillingCycle = wrSite.BillingCycle,
+                        BillingDate = wrSite.BillingDate,
+                        PolicyId = wrSite.PolicyId,
                     };
 
                     // Only the DNS module is sent, with the license type fixed as shown. Other
@@ -1002,9 +1002,9 @@ namespace DorroZo.Api
                         LicenseType = "Trial",
                         Type = "DNSP"
                     };
-                    wsite.Modules.Add(dnsModule);
+                    editSiteContent.Modules.Add(dnsModule);
                     
-                    var commandContent = JsonConvert.SerializeObject(wsite);
+                    var commandContent = JsonConvert.SerializeObject(editSiteContent);
                     var pageContent = new StringContent(commandContent, Encoding.UTF8, "application/json");
 
                     Global.Instance.Logger.Debug("EnableDisableDns: " + endpoint);
@@ -1015,13 +1015,13 @@ namespace DorroZo.Api
                     // exception.
                     if (jsonString == string.Empty)
                     {
-                        wrGroup = GetBelnetiaSites(siteId).FirstOrDefault();
+                        wrSite = GetBelnetiaSites(siteId).FirstOrDefault();
                         Global.Instance.AutomateDatabaseContext.Table(typeof(BelnetiaGsmSite))
-                            .Insert(wrGroup, true);
+                            .Insert(wrSite, true);
                     }
                     else
                     {
-                        throw new Exception("Setting Dns Protection failed for site: " + wrGroup.SiteName, new Exception(jsonString));
+                        throw new Exception("Setting Dns Protection failed for site: " + wrSite.SiteName, new Exception(jsonString));
                     }
                 }
             }

@@ -56,7 +56,7 @@ namespace DorroZo.Api.Models
         /// Reads the stored log, appends one entry, stores it again. Any exception is logged and
         /// swallowed, so a failure here never reaches the API caller.
         /// </summary>
-        public void SetApiError(HttpResponseMessage httpResponseMessage, ErrorResponse errorReponse)
+        public void SetApiError(HttpResponseMessage httpResponseMessage, ErrorResponse errorResponse)
         {
             try
             {
@@ -75,8 +75,8 @@ namespace DorroZo.Api.Models
                 {
                     ErrorCode = httpResponseMessage.StatusCode.ToString(),
                     Url = httpResponseMessage.RequestMessage.RequestUri.OriginalString,
-                    Response = errorReponse,
-                    InvalidationSignal = IsInvalidationSignal(httpResponseMessage, errorReponse),
+                    Response = errorResponse,
+                    InvalidationSignal = IsInvalidationSignal(httpResponseMessage, errorResponse),
                     OccuredUtc = DateTime.UtcNow.ToString()
                 };
 
@@ -224,10 +224,10 @@ namespace DorroZo.Api.Models
         /// <summary>
         /// Assumes ErrorDescription is not null; the string check is case-sensitive.
         /// </summary>
-        private bool IsInvalidationSignal(HttpResponseMessage httpResponseMessage, ErrorResponse errorReponse)
+        private bool IsInvalidationSignal(HttpResponseMessage httpResponseMessage, ErrorResponse errorResponse)
         {
             return httpResponseMessage.StatusCode == HttpStatusCode.Unauthorized
-                || errorReponse.ErrorDescription.Contains("User does not have");
+                || errorResponse.ErrorDescription.Contains("User does not have");
         }
     }
 }
