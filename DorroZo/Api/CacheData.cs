@@ -11,7 +11,7 @@ namespace DorroZo.Api
 {
     public class CacheData
     {
-        private IDictionary<string, ComputersWithSiteKeycode> _machineIdNameComputerIdValue; //<MachineId, computer>
+        private IDictionary<string, ComputersWithSiteKeycode> _computersByMachineId; //<MachineId, computer>
 
         public CacheData()
         {
@@ -195,7 +195,7 @@ namespace DorroZo.Api
                     // Uses the machine map built by the most recent CacheSite call, so this must
                     // run after UpdateMachineIdComputerIdMap. A null map throws here, and the
                     // catch logs it. Machine ids are matched in lowercase.
-                    if (_machineIdNameComputerIdValue.TryGetValue(dnsEndpointStatus.MachineID.ToLower(), out computer))
+                    if (_computersByMachineId.TryGetValue(dnsEndpointStatus.MachineID.ToLower(), out computer))
                     {
                         dnsEndpointStatus.ComputerID = computer.ComputerID;
                         Global.Instance.AutomateDatabaseContext.Table(typeof(DnsEndpointStatus))
@@ -218,7 +218,7 @@ namespace DorroZo.Api
         public ComputersWithSiteKeycode ComputerFoundInCurrentSite(ClientSites site, string machineId)
         {
             ComputersWithSiteKeycode computer;
-            if (_machineIdNameComputerIdValue.TryGetValue(machineId.ToLower(), out computer))
+            if (_computersByMachineId.TryGetValue(machineId.ToLower(), out computer))
             {
                 if (computer.SiteKeycode == site.SiteKeyCode)
                 {
@@ -643,8 +643,8 @@ namespace DorroZo.Api
 
                 if (siteUserAccessResults.Count > 0)
                 {
-                    var sites = Global.Instance.BelnetiaService.GetAdminsForSite();
-                    var user = sites?.FirstOrDefault(a => a.Email.Equals(Global.Instance.ApiSettings.UserEmail, StringComparison.InvariantCultureIgnoreCase));
+                    var admins = Global.Instance.BelnetiaService.GetAdminsForSite();
+                    var user = admins?.FirstOrDefault(a => a.Email.Equals(Global.Instance.ApiSettings.UserEmail, StringComparison.InvariantCultureIgnoreCase));
 
                     if (user != null)
                     {
@@ -671,7 +671,7 @@ namespace DorroZo.Api
 
         public void UpdateMachineIdComputerIdMap(string keycode)
         {
-            _machineIdNameComputerIdValue = GetMachineIdComputerIdDictionary(keycode);
+            _computersByMachineId = GetMachineIdComputerIdDictionary(keycode);
         }
 
         /// <summary>
