@@ -91,10 +91,10 @@ namespace DorroZo.LabTech.Server
 
                     // SelectAll results are materialized before the loop; an empty table just logs
                     // the message with nothing inserted.
-                    List<V3ComputersSettings> v3CmemputerSettingsList = Global.Instance.AutomateDatabaseContext.Table(typeof(Database.Models.Obsolete.V3ComputersSettings)).SelectAll().Cast<V3ComputersSettings>().ToList();
-                    if (v3CmemputerSettingsList != null)
+                    List<V3ComputersSettings> v3ComputerSettingsList = Global.Instance.AutomateDatabaseContext.Table(typeof(Database.Models.Obsolete.V3ComputersSettings)).SelectAll().Cast<V3ComputersSettings>().ToList();
+                    if (v3ComputerSettingsList != null)
                     {
-                        foreach (var agent in v3CmemputerSettingsList)
+                        foreach (var agent in v3ComputerSettingsList)
                         {
                             var computerSettings = JsonConvert.DeserializeObject<SyvoRo.Core.ComputerSettings>(JsonConvert.SerializeObject(agent));
                             Global.Instance.AutomateDatabaseContext.Table(typeof(SyvoRo.Core.ComputerSettings)).Insert(computerSettings, true);
@@ -215,7 +215,7 @@ namespace DorroZo.LabTech.Server
                     Query = @"Show Tables where tables_in_labtech like '%plugin\_belnetia\_%' and tables_in_labtech not like '%plugin\_belnetia\_sa%'"
                 };
                 System.Data.DataSet results = Global.Instance.Host.ParameterizedQuery(query);
-                return (results.Tables.Count > 0 && results.Tables[0].Rows.Count > 0) ? true : false;
+                return results.Tables.Count > 0 && results.Tables[0].Rows.Count > 0;
             }
             catch (Exception ex)
             {
