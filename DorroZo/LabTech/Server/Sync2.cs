@@ -275,8 +275,7 @@ namespace DorroZo.LabTech.Server
             {
                 // A new CacheData is made on every call instead of using _cacheData, so this
                 // action also works when startup never assigned the field.
-                var c = new CacheData();
-                c.CacheDnsSummaries();
+                new CacheData().CacheDnsSummaries();
             }
             catch (Exception e)
             {
@@ -548,15 +547,15 @@ namespace DorroZo.LabTech.Server
 
                             // dynamic lets the row be edited without a cast; SelectOne is keyed by
                             // ComputerID.
-                            dynamic threat = Global.Instance.AutomateDatabaseContext.Table(typeof(ComputerDataGsm))
+                            dynamic gsmEndpoint = Global.Instance.AutomateDatabaseContext.Table(typeof(ComputerDataGsm))
                                 .SelectOne(policy.ComputerID, "ComputerID");
-                            if (threat != null)
+                            if (gsmEndpoint != null)
                             {
-                                threat.ComputerID = policy.ComputerID;
+                                gsmEndpoint.ComputerID = policy.ComputerID;
                                 // Current holds the restored policy now; Previous was cleared above.
-                                threat.PolicyId = policy.CurrentlyAssignedPolicyId;
-                                threat.PolicyName = policy.CurrentlyAssignedPolicyName;
-                                Global.Instance.AutomateDatabaseContext.Table(typeof(ComputerDataGsm)).Insert(threat,
+                                gsmEndpoint.PolicyId = policy.CurrentlyAssignedPolicyId;
+                                gsmEndpoint.PolicyName = policy.CurrentlyAssignedPolicyName;
+                                Global.Instance.AutomateDatabaseContext.Table(typeof(ComputerDataGsm)).Insert(gsmEndpoint,
                                     true);
                             }
 
@@ -770,7 +769,7 @@ namespace DorroZo.LabTech.Server
                 // not created or updated.
                 var oldAlertTemplate = (AlertTemplate)alertTemplateEditor.SelectOne("~Autofix Action Restart Service", "Name");
                 var newAlertTemplate = (AlertTemplate)alertTemplateEditor.SelectOne("Default - Create Automate Ticket", "Name");
-                var webmgmtcenter = (MasterGroup)mastergroupsEditor.SelectOne("Belnetia SecureAnywhere", "Name");
+                var belnetiaGroup = (MasterGroup)mastergroupsEditor.SelectOne("Belnetia SecureAnywhere", "Name");
                 var remoteMonitorProcessNotRunning =
                     (GroupAgents)groupAgentsEditor.SelectOne("Belnetia Process Not Running", "Name");
 
@@ -780,8 +779,8 @@ namespace DorroZo.LabTech.Server
                     // search selects.
                     remoteMonitorProcessNotRunning = new GroupAgents
                     {
-                        GroupID = webmgmtcenter.GroupID.Value,
-                        SearchID = webmgmtcenter.AutoJoinScript,
+                        GroupID = belnetiaGroup.GroupID.Value,
+                        SearchID = belnetiaGroup.AutoJoinScript,
                         Name = "Belnetia Process Not Running",
                         CheckAction = 6,
                         AlertAction = newAlertTemplate.AlertActionID,
@@ -813,9 +812,9 @@ namespace DorroZo.LabTech.Server
                 {
                     var update = false;
 
-                    if (remoteMonitorProcessNotRunning.GroupID != webmgmtcenter.GroupID.Value)
+                    if (remoteMonitorProcessNotRunning.GroupID != belnetiaGroup.GroupID.Value)
                     {
-                        remoteMonitorProcessNotRunning.GroupID = webmgmtcenter.GroupID.Value;
+                        remoteMonitorProcessNotRunning.GroupID = belnetiaGroup.GroupID.Value;
                         update = true;
                         Global.Instance.Logger.Info(
                             "Moving remote monitor (Belnetia Process Not Running) to group Belnetia SecureAnywhere");
