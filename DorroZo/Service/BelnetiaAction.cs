@@ -15,7 +15,7 @@ namespace DorroZo.Service
         {
             // The agent receives the bitness as lowercase text, "true" or "false".
             var is64Bit = dashboardcomputer.Is64Bit.ToString().ToLower();
-            Global.Instance.CC5.SendCommand(Convert.ToInt32(dashboardcomputer.ComputerID), Convert.ToInt32(DorroZo.Properties.Resources.PollManagmentConsoleSvcCommandNumber), is64Bit);
+            Global.Instance.CC5.SendCommand(dashboardcomputer.ComputerID, Convert.ToInt32(DorroZo.Properties.Resources.PollManagmentConsoleSvcCommandNumber), is64Bit);
             return true;
         }
 
@@ -25,7 +25,7 @@ namespace DorroZo.Service
         /// </summary>
         public static bool PollManagementConsole(int computerid, bool is64Bit)
         {
-            Global.Instance.CC5.SendCommand(Convert.ToInt32(computerid), Convert.ToInt32(DorroZo.Properties.Resources.PollManagmentConsoleSvcCommandNumber), is64Bit.ToString().ToLower());
+            Global.Instance.CC5.SendCommand(computerid, Convert.ToInt32(DorroZo.Properties.Resources.PollManagmentConsoleSvcCommandNumber), is64Bit.ToString().ToLower());
             return true;
         }
     }

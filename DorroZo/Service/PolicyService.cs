@@ -41,17 +41,14 @@ namespace DorroZo.Service
                     {
                         // Classification is a case-insensitive substring match on OS, so any OS
                         // text containing "server" counts as a server; a null OS throws.
-                        var serverclients = matchingClients.Where(x => x.OS.ToLower().Contains("server"));
-                        var serverClients = serverclients as DashboardComputersComputer[] ?? serverclients.ToArray();
-                        var workstationclients = matchingClients.Where(x => x.OS.ToLower().Contains("server") == false);
-                        var workstationClients = workstationclients as DashboardComputersComputer[] ?? workstationclients.ToArray();
-                        var policy = new BelnetiaPolicy();
+                        var serverClients = matchingClients.Where(x => x.OS.ToLower().Contains("server")).ToArray();
+                        var workstationClients = matchingClients.Where(x => x.OS.ToLower().Contains("server") == false).ToArray();
+                        BelnetiaPolicy policy;
 
 
 
                         if (serverClients.Any())
                         {
-                            policy = new BelnetiaPolicy();
                             // The policy is resolved from the first computer of the group only, so
                             // every server at the site gets that computer's client settings.
                             policy = GetServerPolicyForClient(serverClients.First());
@@ -71,10 +68,9 @@ namespace DorroZo.Service
 
                         if (workstationClients.Any())
                         {
-                            policy = new BelnetiaPolicy();
                             // Same resolution as for servers, using the first workstation of the
                             // site.
-                            policy = PolicyService.GetWorkstationPolicyForClient(workstationClients.First());
+                            policy = GetWorkstationPolicyForClient(workstationClients.First());
                             Global.Instance.BelnetiaService.SetComputerPolicy(siteId, policy.PolicyId, workstationClients.Select(c => c.EndpointId).ToList());
                             Global.Instance.Host.ParameterizedNonQuery(new ParameterizedQuery()
                             {

@@ -18,8 +18,8 @@ namespace DorroZo.Services
         /// </summary>
         public MessageBoxValue ShowMessage(string message, string caption, MessageBoxType messageType, MessageBoxImage image, string moreInfo = null, string hyperLinkAddress = null, string hyperLinkText = null)
         {
-            WPFMessageBox wPFMessageBox = new WPFMessageBox();
-            return wPFMessageBox.Show(caption, message, messageType, image, moreInfo, hyperLinkAddress, hyperLinkText);
+            WPFMessageBox messageBox = new WPFMessageBox();
+            return messageBox.Show(caption, message, messageType, image, moreInfo, hyperLinkAddress, hyperLinkText);
         }
     }
 }
