@@ -14,17 +14,17 @@ namespace DorroZo.Core.Converters
     {
         public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            object isEnabled = values[0];
-            DevExpress.Xpf.Grid.SelectionState selectedState = (SelectionState)values[1];
+            object enabledValue = values[0];
+            SelectionState selectedState = (SelectionState)values[1];
 
             // A binding that has not resolved gives UnsetValue or null. Returning an empty string
             // here avoids the bool cast failing while the row is still loading.
-            if (isEnabled == null || isEnabled == DependencyProperty.UnsetValue)
+            if (enabledValue == null || enabledValue == DependencyProperty.UnsetValue)
             {
                 return "";
             }
 
-            bool IsEnabled = (bool)isEnabled;
+            bool isEnabled = (bool)enabledValue;
 
             SolidColorBrush returnedColor = null;
 
@@ -37,12 +37,12 @@ namespace DorroZo.Core.Converters
             }
             else
             {
-                if (IsEnabled)
+                if (isEnabled)
                 {
                     // AutomateThemeStored picks between the two themes. When it is true, active
                     // rows are blue (0,119,255) and deactivated rows are black. Otherwise active
                     // rows are pale cyan and deactivated rows are white.
-                    if (Global.Instance.AutomateThemeStored == true)
+                    if (Global.Instance.AutomateThemeStored)
                     {
                         returnedColor = new SolidColorBrush(new Color() { A = 255, R = 0, G = 119, B = 255 });
                     }
@@ -53,7 +53,7 @@ namespace DorroZo.Core.Converters
                 }
                 else
                 {
-                    if (Global.Instance.AutomateThemeStored == true)
+                    if (Global.Instance.AutomateThemeStored)
                     {
                         returnedColor = new SolidColorBrush(new Color() { A = 255, R = 0, G = 0, B = 0 });
                     }

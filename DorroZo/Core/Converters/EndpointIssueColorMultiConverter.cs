@@ -25,7 +25,7 @@ namespace DorroZo.Core.Converters
         {
             // The binding order is fixed: [0] bool or unset, [1] SelectionState, [2] column field
             // name.
-            var @has = values[0];
+            var has = values[0];
 
             // This unboxes before the unset check below, so values[1] must always be a
             // SelectionState.
@@ -33,7 +33,7 @@ namespace DorroZo.Core.Converters
 
             // An unresolved or null flag gets the neutral grey (185,185,185), whatever the
             // selection state.
-            if (@has == null || @has == DependencyProperty.UnsetValue)
+            if (has == null || has == DependencyProperty.UnsetValue)
             {
                 return new SolidColorBrush(new Color { A = 255, R = 185, G = 185, B = 185 });
             }

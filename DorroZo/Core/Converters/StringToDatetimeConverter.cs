@@ -35,8 +35,7 @@ namespace DorroZo.Core.Converters
 
             if (value != null)
             {
-                var datetime = System.Convert.ToDateTime(value);
-                return datetime.ToString(_currentCulture);
+                return date.ToString(_currentCulture);
             }
 
             return "N/A";
