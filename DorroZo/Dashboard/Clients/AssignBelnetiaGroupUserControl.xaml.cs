@@ -21,7 +21,7 @@ namespace DorroZo.Dashboard.Clients
 	{
 		private IList<BelnetiaGsmGroup> _backgroundLoadedBelnetiaGroupList;
 		private bool _closeNoSiteIdOrOverridden;
-		private System.Collections.Generic.IList<DashboardClientClient> _selectedClients;
+		private IList<DashboardClientClient> _selectedClients;
 		private List<string> _belnetiaGroupsList;
 		private string _selectedServerBelnetiaGroup;
 		private string _selectedWorkstationBelnetiaGroup;

@@ -29,22 +29,22 @@ namespace DorroZo.LabTech.ControlCenter
             try
             {
                 TabPage tab = (TabPage)sender;
-                TabControl controls = (TabControl)tab.Parent;
+                TabControl tabControl = (TabControl)tab.Parent;
 
                 // The tab's parent control is checked by type name; any parent other than
                 // "WinFormsAdapter" is treated as a dashboard, so a host container with a
                 // different name would also get the icon.
-                if (controls.Parent != null && !controls.Parent.GetType().Name.Equals("WinFormsAdapter"))  // if we are in a dashboard (kind of yuck, but it'll work)
+                if (tabControl.Parent != null && !tabControl.Parent.GetType().Name.Equals("WinFormsAdapter"))  // if we are in a dashboard (kind of yuck, but it'll work)
                 {
-                    if (controls.ImageList == null)
+                    if (tabControl.ImageList == null)
                     {
-                        controls.ImageList = new ImageList();
+                        tabControl.ImageList = new ImageList();
                     }
                     // Each call appends another copy of the icon to the shared image list, and the
                     // tab points at the last entry, so re-parenting grows the list by one image
                     // each time.
-                    controls.ImageList.Images.Add(Properties.Resources.dashboard_icon);
-                    tab.ImageIndex = controls.ImageList.Images.Count - 1;
+                    tabControl.ImageList.Images.Add(Properties.Resources.dashboard_icon);
+                    tab.ImageIndex = tabControl.ImageList.Images.Count - 1;
                 }
             }
             catch
@@ -93,13 +93,13 @@ namespace DorroZo.LabTech.ControlCenter
             System.Windows.Application.Current.Dispatcher.Invoke(() =>
             {
                 //Create a control instance we want to host
-                var activityUc = new ComputerTabNavigationUserControl(computerId);
+                var navigationUserControl = new ComputerTabNavigationUserControl(computerId);
 
                 //Create ElementHost instance to host our control
                 var ucHost = new System.Windows.Forms.Integration.ElementHost();
 
                 //Add our control to ElementHost
-                ucHost.Child = activityUc;
+                ucHost.Child = navigationUserControl;
 
                 ucHost.BringToFront();
 
