@@ -42,14 +42,14 @@ namespace SyvoRo.LabTech.Endpoint
                         break;
                 }
 
-                var d = statusKey?.GetValue("DeviceMID");
-                var i = statusKey?.GetValue("InstanceMID");
+                var deviceId = statusKey?.GetValue("DeviceMID");
+                var instanceId = statusKey?.GetValue("InstanceMID");
                 statusKey?.Close();
 
-                if (d != null && i != null)
+                if (deviceId != null && instanceId != null)
                 {
                     // Layout is "instance:::device:::device".
-                    var machineId = $"{i}:::{d}:::{d}";
+                    var machineId = $"{instanceId}:::{deviceId}:::{deviceId}";
                     // The separators alone add up to 6 characters, so a length of 6 means both IDs
                     // were empty.
                     if (machineId.Length == 6)

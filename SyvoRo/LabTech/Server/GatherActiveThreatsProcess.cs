@@ -37,12 +37,12 @@ namespace SyvoRo.LabTech.Server
             {
                 Global.Instance.Logger.Debug($"Starting gathering threats computer ID: {computerId}");
                 var found = false;
-                foreach (var k in data.AllKeys)
+                foreach (var key in data.AllKeys)
                 {
                     // The pattern is not anchored, so any key that contains a digit gets through.
-                    if (Regex.IsMatch(k, @"(?:\d*)?\d+"))
+                    if (Regex.IsMatch(key, @"(?:\d*)?\d+"))
                     {
-                        var threat = data[k];
+                        var threat = data[key];
                         var start = new DateTime(1970, 1, 1, 0, 0, 0, 0);
                         // Each value is "path|group|hexSeconds"; for example "1A2B3C4D" is parsed
                         // as hex seconds since 1970.
@@ -55,8 +55,7 @@ namespace SyvoRo.LabTech.Server
                         {
                             var path = split[0];
                             var malwareGroup = split[1];
-                            var lastSeenString =
-                                start.AddSeconds(Convert.ToInt32(split[2], 16)).ToString("yyyy-MM-dd HH:mm:ss");
+                            var lastSeenString = lastSeen.ToString("yyyy-MM-dd HH:mm:ss");
                             Global.Instance.Logger.Info(path);
                             var fileName = Path.GetFileName(path);
                             var threatRecord = new ComputerDataThreat
@@ -96,15 +95,15 @@ namespace SyvoRo.LabTech.Server
         /// </summary>
         public void LogComputerThreatSyncTime(int computerId)
         {
-            var ss =
+            var computerSettings =
                 (ComputerSettings)
                 Global.Instance.AutomateDatabaseContext.Table(typeof(ComputerSettings))
                     .SelectOne(computerId, "ComputerID");
-            if (ss == null)
-                ss = new ComputerSettings { ComputerID = computerId };
-            ss.LastThreatSync = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss");
+            if (computerSettings == null)
+                computerSettings = new ComputerSettings { ComputerID = computerId };
+            computerSettings.LastThreatSync = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss");
             Global.Instance.AutomateDatabaseContext.Table(typeof(ComputerSettings))
-                .Insert(ss, true);
+                .Insert(computerSettings, true);
         }
 
         /// <summary>
