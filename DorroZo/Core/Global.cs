@@ -12,7 +12,6 @@ namespace DorroZo.Core
     {
         private IDatabaseAccess _host;
         private static volatile Global _instance;
-        private bool _hasConnection;
 
         // ReSharper disable once UnusedMember.Local
         private Global()

@@ -16,8 +16,6 @@ namespace WelraFenCWA.Database
 {
   public class DatabaseContext
   {
-    private readonly SecurityFips _security;
-
     protected DatabaseContext()
     {
       throw new NotImplementedException("Default constructor for " + GetType() + " is protected and not implemented");
@@ -25,16 +23,16 @@ namespace WelraFenCWA.Database
 
     private readonly IDatabaseAccess Host;
     private readonly SecurityFips Security;
-    private bool _bypasUserSecurity;
+    private bool _bypassUserSecurity;
     private IList<string> TablesAndViews { get; set; }
 
     public bool BypassUserSecurity
     {
-      get { return _bypasUserSecurity; }
+      get { return _bypassUserSecurity; }
 
       set
       {
-        _bypasUserSecurity = value;
+        _bypassUserSecurity = value;
         // The new value is passed to every cached editor as well, so they stay in step with the
         // context; the list must exist before this setter runs, which is why the constructor
         // creates it first.
