@@ -172,13 +172,13 @@ namespace SyvoRo.Core
         /// <param name="logtype"></param>
         private void LogObjectValues(dynamic obj, LogType logtype)
         {
-            Write($"Object:   {obj.GetType().ToString()}", logtype);
+            Write($"Object:   {obj.GetType()}", logtype);
             foreach (var o in obj.GetType().GetProperties())
             {
-                string logtest = $"{o.Name} = {o.GetValue(obj, null)}";
+                string line = $"{o.Name} = {o.GetValue(obj, null)}";
                 // PadLeft(14) only pads lines shorter than 14 characters; longer ones are written
                 // as they are.
-                Write(logtest.PadLeft(14), logtype, false, false);
+                Write(line.PadLeft(14), logtype, false, false);
             }
 
         }

@@ -60,7 +60,7 @@ namespace WelraFenCWA.Database
 
         protected DatabaseCreator()
         {
-            throw new NotImplementedException("Default constructor for " + (GetType().ToString()) + " is protected and not implemented");
+            throw new NotImplementedException("Default constructor for " + GetType() + " is protected and not implemented");
         }
 
         #endregion

@@ -49,7 +49,7 @@ namespace WelraFenCWA.Database
 
         protected DatabaseEditor()
         {
-            throw new NotImplementedException($"Default constructor for {GetType().ToString()} is protected and not implemented");
+            throw new NotImplementedException($"Default constructor for {GetType()} is protected and not implemented");
         }
 
         public DatabaseEditor(string table, Type modelType, IDatabaseAccess host, SecurityFips security, bool bypassUserSecurity = false)
@@ -217,7 +217,7 @@ namespace WelraFenCWA.Database
 
             parms.AddRange(map
                 .Select(
-                    pair => new QueryParameter(new StringBuilder("@").Append(pair.Key).ToString(), ValueToSql(pair.Value)))
+                    pair => new QueryParameter("@" + pair.Key, ValueToSql(pair.Value)))
                 .ToList());
 
 
@@ -392,7 +392,7 @@ namespace WelraFenCWA.Database
                     {
                         if (!string.IsNullOrEmpty(queryParameter.Name))
                         {
-                            pq.Query = pq.Query.Replace(new StringBuilder("@").Append(queryParameter.Name).ToString(),
+                            pq.Query = pq.Query.Replace("@" + queryParameter.Name,
                                 queryParameter.Data);
                             lqp.Add(qp);
                         }
@@ -420,7 +420,7 @@ namespace WelraFenCWA.Database
                 {
                     var dataRow = dataTable.Rows[0];
                     var dict = new Dictionary<string, object>(StringComparer.InvariantCultureIgnoreCase);
-                    foreach (DataColumn col in dataTable.Columns.Cast<DataColumn>())
+                    foreach (DataColumn col in dataTable.Columns)
                     {
                         dict.Add(col.ColumnName, dataRow[col.ColumnName]);
                     }
@@ -456,7 +456,7 @@ namespace WelraFenCWA.Database
                 {
                     var dataRow = dataTable.Rows[0];
                     var dict = new Dictionary<string, object>(StringComparer.InvariantCultureIgnoreCase);
-                    foreach (DataColumn col in dataTable.Columns.Cast<DataColumn>())
+                    foreach (DataColumn col in dataTable.Columns)
                     {
                         dict.Add(col.ColumnName, dataRow[col.ColumnName]);
                     }
@@ -488,7 +488,7 @@ namespace WelraFenCWA.Database
                 foreach (var property in properties)
                 {
                     // build where clause property name and value
-                    if (new[] { typeof(int), typeof(short), typeof(int), typeof(long), typeof(long), typeof(float), typeof(double) }.Contains(property.Value.GetType()))
+                    if (new[] { typeof(int), typeof(short), typeof(long), typeof(float), typeof(double) }.Contains(property.Value.GetType()))
                     {
                         whereClause.Add($"{property.Key} = {property.Value}");
                     }
@@ -520,7 +520,7 @@ namespace WelraFenCWA.Database
                     {
                         var dataRow = dataTable.Rows[0];
                         var dict = new Dictionary<string, object>(StringComparer.InvariantCultureIgnoreCase);
-                        foreach (DataColumn col in dataTable.Columns.Cast<DataColumn>())
+                        foreach (DataColumn col in dataTable.Columns)
                         {
                             dict.Add(col.ColumnName, dataRow[col.ColumnName]);
                         }
@@ -598,7 +598,7 @@ namespace WelraFenCWA.Database
                     foreach (DataRow dataRow in dataTable.Rows)
                     {
                         var dict = new Dictionary<string, object>(StringComparer.InvariantCultureIgnoreCase);
-                        foreach (DataColumn col in dataTable.Columns.Cast<DataColumn>())
+                        foreach (DataColumn col in dataTable.Columns)
                         {
                             dict.Add(col.ColumnName, dataRow[col.ColumnName]);
                         }
@@ -643,7 +643,7 @@ namespace WelraFenCWA.Database
                     foreach (DataRow dataRow in dataTable.Rows)
                     {
                         var dict = new Dictionary<string, object>(StringComparer.InvariantCultureIgnoreCase);
-                        foreach (DataColumn col in dataTable.Columns.Cast<DataColumn>())
+                        foreach (DataColumn col in dataTable.Columns)
                         {
                             dict.Add(col.ColumnName, dataRow[col.ColumnName]);
                         }
@@ -720,7 +720,7 @@ namespace WelraFenCWA.Database
             }
             else if (Values.OfType<int>().Any() || Values.OfType<long>().Any() || Values.OfType<float>().Any() || Values.OfType<double>().Any())
             {
-                strCriteria.AppendFormat("WHERE {0} in ({1})", ColumnName, string.Join(", ", Values.Select(s => s).ToArray()));
+                strCriteria.AppendFormat("WHERE {0} in ({1})", ColumnName, string.Join(", ", Values.ToArray()));
             }
             else if (Values.OfType<DateTime>().Any())
             {
@@ -749,7 +749,7 @@ namespace WelraFenCWA.Database
             }
             else if (Values.OfType<int>().Any() || Values.OfType<long>().Any() || Values.OfType<float>().Any() || Values.OfType<double>().Any())
             {
-                strCriteria.AppendFormat("WHERE {0} not in ({1})", ColumnName, string.Join(", ", Values.Select(s => s).ToArray()));
+                strCriteria.AppendFormat("WHERE {0} not in ({1})", ColumnName, string.Join(", ", Values.ToArray()));
             }
             else if (Values.OfType<DateTime>().Any())
             {

@@ -150,7 +150,7 @@ namespace WelraFenCWA.Logging
 
     private void LogObjectValues(dynamic obj, LogType logtype)
     {
-      Write($"Object:   {obj.GetType().ToString()}", logtype);
+      Write($"Object:   {obj.GetType()}", logtype);
       //log the obj properties using reflection
       foreach (var item in obj.GetType().GetProperties()) {
         string value = $"{item.Name} = {item.GetValue(obj, null)}";
