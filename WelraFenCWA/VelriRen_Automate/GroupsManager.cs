@@ -35,11 +35,11 @@ namespace WelraFenCWA.VelriRen_Automate
         /// </summary>
         public void Install(bool overwrite = true)
         {
-            foreach (var g in _groupsList)
+            foreach (var groupXml in _groupsList)
             {
                 try
                 {
-                    var groupXDocument = XDocument.Parse(g);
+                    var groupXDocument = XDocument.Parse(groupXml);
                     var xmlGroups = GetXmlGroups(groupXDocument);
 
                     // Groups must exist before the links and auto-join step, because both look
@@ -72,11 +72,11 @@ namespace WelraFenCWA.VelriRen_Automate
         {
             var searches = xmlGroup.Descendants("Search").ToList();
             var automateSearches = new List<AutomateSearch>();
-            foreach (var w in searches)
+            foreach (var searchXml in searches)
             {
                 var newAutomateSearch = new AutomateSearch();
                 newAutomateSearch.SearchFolderName = _kSearchFolderName;
-                newAutomateSearch.Model = DeserializeSearchXml(w);
+                newAutomateSearch.Model = DeserializeSearchXml(searchXml);
                 automateSearches.Add(newAutomateSearch);
             }
             var searchesManager = new SearchesManager(automateSearches, _databaseContext);
@@ -221,17 +221,17 @@ namespace WelraFenCWA.VelriRen_Automate
                 {
                     #region Foreach child
 
-                    foreach (var s in nodeGroupChildren.Value.Split(','))
+                    foreach (var childGroupId in nodeGroupChildren.Value.Split(','))
                     {
                         // The lists start and end with commas, so the split gives empty entries at
                         // both ends.
-                        if (s == "") continue;
+                        if (childGroupId == "") continue;
                         // for each child, match search for group ID with matching group ID
                         foreach (var element in xmlGroup.Descendants("Group").Descendants("GroupID"))
                         {
                             // The Children list holds XML GroupIDs, which are matched here to find
                             // the child's name.
-                            if (element.Parent.Element("GroupID").Value != s) continue;
+                            if (element.Parent.Element("GroupID").Value != childGroupId) continue;
 
                             groupNameChildrenList.Add(new Tuple<string, string>(
                                 xmlGroup.Descendants("Name").FirstOrDefault().Value,
@@ -295,12 +295,12 @@ namespace WelraFenCWA.VelriRen_Automate
             //install children and parents that need them into the database
             #region Update DB Groups Children and Parents
 
-            foreach (var c in groupNameIdParentsChildrenDbRecords)
+            foreach (var groupRecord in groupNameIdParentsChildrenDbRecords)
             {
-                var groupName = c.Item1;
-                var groupId = c.Item2;
-                var children = c.Item4;
-                var parents = c.Item3;
+                var groupName = groupRecord.Item1;
+                var groupId = groupRecord.Item2;
+                var children = groupRecord.Item4;
+                var parents = groupRecord.Item3;
                 // An empty string becomes the empty list "," so IDs appended below keep the
                 // ",a,b," form.
                 if (children == "") children = ",";

@@ -27,7 +27,7 @@ namespace WelraFenCWA.VelriRen_Automate
 
             if (rootNode != null)
             {
-                var mntrXml = rootNode.Element("Monitor").Element("NewDataSet").Element("Table").ToString();
+                var monitorXml = rootNode.Element("Monitor").Element("NewDataSet").Element("Table").ToString();
 
                 // The row is read with a Table root, since that is how the export wraps a row.
                 var xRoot = new XmlRootAttribute
@@ -36,7 +36,7 @@ namespace WelraFenCWA.VelriRen_Automate
                     IsNullable = true
                 };
                 var serializer = new XmlSerializer(typeof(Agent), xRoot);
-                using (TextReader reader = new StringReader(mntrXml))
+                using (TextReader reader = new StringReader(monitorXml))
                 {
                     MonitorDatabaseModel = (Agent)serializer.Deserialize(reader);
                 }
