@@ -64,7 +64,7 @@ namespace DorroZo.Core
                         return _instance;
                     }
 
-                    if (_instance == null) _instance = new Global();
+                    _instance = new Global();
                     return _instance;
                 }
             }
