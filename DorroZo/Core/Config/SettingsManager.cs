@@ -69,20 +69,11 @@ namespace DorroZo.Core.Config
                 // The file is reread on every call, so changes made outside this class are picked
                 // up.
                 dynamic jsonObj = JsonConvert.DeserializeObject(File.ReadAllText(_pluginSettingsPath));
-                // A key not yet in the file reads as null and is added below.
-                if (!string.IsNullOrEmpty(jsonObj[key]?.ToString()))
-                {
-                    jsonObj[key] = value;
-                    string output = JsonConvert.SerializeObject(jsonObj);
-                    //write string to file
-                    File.WriteAllText(_pluginSettingsPath, output);
-                }
-                else
-                {
-                    jsonObj[key] = value;
-                    string output = JsonConvert.SerializeObject(jsonObj);
-                    File.WriteAllText(_pluginSettingsPath, output);
-                }
+                // A key not yet in the file is added, an existing one is replaced.
+                jsonObj[key] = value;
+                string output = JsonConvert.SerializeObject(jsonObj);
+                //write string to file
+                File.WriteAllText(_pluginSettingsPath, output);
             }
             catch (ConfigurationErrorsException ex)
             {
