@@ -33,7 +33,7 @@ namespace DorroZo.Core.Converters
             if (selectedState == SelectionState.Selected || selectedState == SelectionState.Focused)
             {
                 //Selected color
-                returnedColor = new SolidColorBrush(new Color() { A = 255, R = 255, G = 255, B = 255 });
+                returnedColor = new SolidColorBrush(Colors.White);
             }
             else
             {
@@ -55,11 +55,11 @@ namespace DorroZo.Core.Converters
                 {
                     if (Global.Instance.AutomateThemeStored)
                     {
-                        returnedColor = new SolidColorBrush(new Color() { A = 255, R = 0, G = 0, B = 0 });
+                        returnedColor = new SolidColorBrush(Colors.Black);
                     }
                     else
                     {
-                        returnedColor = new SolidColorBrush(new Color() { A = 255, R = 255, G = 255, B = 255 });
+                        returnedColor = new SolidColorBrush(Colors.White);
                     }
                 }
             }

@@ -49,7 +49,7 @@ namespace DorroZo.Core.Converters
             if (controlSelectionType == SelectionState.Focused || controlSelectionType == SelectionState.Selected)
             {
                 // Focused or selected rows take white before the flag or theme is considered.
-                backgroundFill = new SolidColorBrush(new Color { A = 255, R = 255, G = 255, B = 255 });
+                backgroundFill = new SolidColorBrush(Colors.White);
             }
             else if (boolHas) //Column is populate (has Malwares or AttentionRequired)
             {
@@ -90,11 +90,11 @@ namespace DorroZo.Core.Converters
                 {
                     // An empty cell takes the theme's base colour: black for the stored theme,
                     // white for the standard one.
-                    backgroundFill = new SolidColorBrush(new Color { A = 255, R = 0, G = 0, B = 0 });
+                    backgroundFill = new SolidColorBrush(Colors.Black);
                 }
                 else //Standard
                 {
-                    backgroundFill = new SolidColorBrush(new Color { A = 255, R = 255, G = 255, B = 255 });
+                    backgroundFill = new SolidColorBrush(Colors.White);
                 }
             }
 
